@@ -60,7 +60,7 @@ namespace Microsoft.Xna.Framework.Graphics
                 case VertexElementFormat.Vector2: return 8;
                 case VertexElementFormat.Vector3: return 12;
                 case VertexElementFormat.Vector4: return 16;
-                default: return 4; // Single, Color, Byte4
+                default: return 4; // Color, Byte4
             }
         }
     }

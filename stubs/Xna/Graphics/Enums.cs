@@ -11,7 +11,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum SpriteSortMode { Deferred }
     public enum SurfaceFormat { Color, Vector4 }
     public enum TextureUsage { None, Linear }
-    public enum VertexElementFormat { Single, Vector2, Vector3, Vector4, Color, Byte4 }
+    public enum VertexElementFormat { Vector2, Vector3, Vector4, Color, Byte4 }
     public enum VertexElementMethod { Default }
     public enum VertexElementUsage { Position, Normal, TextureCoordinate, Color, Binormal, Tangent, BlendIndices, BlendWeight }
 }

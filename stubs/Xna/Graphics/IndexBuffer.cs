@@ -1,6 +1,4 @@
 // Stand-in for the XNA Framework 3.1 (see README.md): written from the project's callers.
-using System;
-
 namespace Microsoft.Xna.Framework.Graphics
 {
     /// <summary>Keeps a mesh's indices as bytes, 16 or 32 bits each.</summary>
@@ -26,8 +24,7 @@ namespace Microsoft.Xna.Framework.Graphics
         /// <summary>Copies elementCount elements from offsetInBytes into data from startIndex on.</summary>
         public void GetData<T>(int offsetInBytes, T[] data, int startIndex, int elementCount) where T : struct
         {
-            int size = Buffer.ByteLength(data) / Math.Max(data.Length, 1);
-            Buffer.BlockCopy(this.data, offsetInBytes, data, startIndex * size, elementCount * size);
+            Raw.Copy(data, startIndex, elementCount, this.data, offsetInBytes, 0, false);
         }
     }
 }
