@@ -374,8 +374,8 @@ namespace RalveRio
             bool flg = false;
             for (int i = 0; i < boneinfo.Length; i++)
             {
-                // Returns true on the first bone that hits and does not test the rest.
-                flg = boneinfo[i].boneSph.Intersects(bs);
+                // Bones SetUpMesh gave no volume are skipped; returns true on the first bone that hits.
+                flg = boneinfo[i].obb != null && boneinfo[i].boneSph.Intersects(bs);
                 if (flg)
                 {
                     break;

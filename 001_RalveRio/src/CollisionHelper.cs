@@ -37,7 +37,7 @@ namespace RalveRio
 
             if (flg)
             {
-                for (int i = 0; i < collisionModel.modelMeshCol.Length; i++)//メッシュごとに判定
+                for (int i = 0; i < collisionModel.modelMeshCol.Length && !hitflg; i++)//メッシュごとに判定
                 {
                     collisionModel.modelMeshCol[i].hitflg1 = modelBS.Intersects(collisionModel.modelMeshCol[i].bb);
                     if (collisionModel.modelMeshCol[i].hitflg1)
@@ -51,8 +51,8 @@ namespace RalveRio
                                 Position = GetLandHeight(Pos, colDir, collisionModel.modelMeshCol[i].meshPartCol[ii].tri, out Normal, out hitflg);
                                 if (hitflg)
                                 {
-                                    // This break leaves only the part loop; later meshes are still
-                                    // tested and can overwrite Position and the hit flag.
+                                    // This break leaves the part loop and the hit flag ends the mesh
+                                    // loop, so later meshes can't overwrite Position.
                                     break;
                                 }
                             }
@@ -77,7 +77,7 @@ namespace RalveRio
 
              if (flg)
              {
-                 for (int i = 0; i < collisionModel.modelMeshCol.Length; i++)
+                 for (int i = 0; i < collisionModel.modelMeshCol.Length && !hitflg; i++)
                  {
                      collisionModel.modelMeshCol[i].hitflg1 = modelBS.Intersects(collisionModel.modelMeshCol[i].bb);
                      if (collisionModel.modelMeshCol[i].hitflg1)
@@ -200,11 +200,11 @@ namespace RalveRio
         {
             int cellIndex = -1;
             float unitY = 0f;
-            // Only the top is clamped here; a negative cell index is not rejected, and any
-            // out-of-range index falls back to cell 0.
+            // Only the top is clamped here, into the top layer; a negative cell index is not
+            // rejected, and any out-of-range index falls back to cell 0.
             if (Pos.Y >= octTree.OctBox.Max.Y)
             {
-                unitY = octTree.OctBox.Max.Y;
+                unitY = octTree.OctBox.Max.Y - octTree.uY * 0.5f;
             }
             else
             {
@@ -464,18 +464,15 @@ namespace RalveRio
                         Vector3 targetPos = tmpVct[i].pointA + (tmpVct[i].pointB - tmpVct[i].pointA) * u + (tmpVct[i].pointC - tmpVct[i].pointA) * v;
                         if (Vector3.Distance(targetPos, Pos) <= tmpDist)
                         {
-                            // Stops when a hit lands exactly on the point already stored, so a
-                            // shared edge or vertex is not handled twice.
-                            if (vct == targetPos) { break; }
                             vct = targetPos;
                             normal = Vector3.Cross(tmpVct[i].pointA - tmpVct[i].pointB, tmpVct[i].pointC - tmpVct[i].pointB);
                             normal.Normalize();
                         }
                         flg = true;
                     }
-                    // This runs on every ray hit, including hits beyond the segment, and with no
-                    // stored point it measures from the origin.
-                    tmpDist = Vector3.Distance(vct, Pos);
+                    // The nearest distance only shrinks after an accepted hit.
+                    if (flg)
+                        tmpDist = Vector3.Distance(vct, Pos);
                 }
             }
 
@@ -509,7 +506,6 @@ namespace RalveRio
                         Vector3 targetPos = tmpVct[i].pointA + (tmpVct[i].pointB - tmpVct[i].pointA) * u + (tmpVct[i].pointC - tmpVct[i].pointA) * v;
                         if (Vector3.Distance(targetPos, Pos) <= tmpDist)
                         {
-                            if (vct == targetPos) { break; }
                             vct = targetPos;
                             normal = Vector3.Cross(tmpVct[i].pointA - tmpVct[i].pointB, tmpVct[i].pointC - tmpVct[i].pointB);
                             normal.Normalize();
@@ -519,7 +515,7 @@ namespace RalveRio
                         }
 
                     }
-                    // Unlike the overload above, the nearest distance only shrinks after an
+                    // As in the overload above, the nearest distance only shrinks after an
                     // accepted hit.
                     if (flg)
                         tmpDist = Vector3.Distance(vct, Pos);

@@ -35,9 +35,8 @@ namespace RalveRio{
               
                 modelMeshCol[i] = new ModelMeshCol(model.Meshes[i], transforms);
 
-                // Each mesh sphere is merged only with mesh 0's, not with the running total. bs
-                // therefore ends up as the merge of the first and last meshes.
-                bs = BoundingSphere.CreateMerged(model.Meshes[0].BoundingSphere, model.Meshes[i].BoundingSphere);
+                // Each mesh sphere is merged into the running total, which starts as mesh 0's.
+                bs = BoundingSphere.CreateMerged(i == 0 ? model.Meshes[0].BoundingSphere : bs, model.Meshes[i].BoundingSphere);
 
                 BoundingBox[] meshBB = new BoundingBox[modelMeshCol[i].meshPartCol.Length];
 
@@ -94,7 +93,7 @@ namespace RalveRio{
                 //モデルの𦙩交判定
             if (hitflg) {
                     //頂点と頂点の情報を手に入れる
-                for (int i = 0; i < collisionModel.modelMeshCol.Length; ++i) {//モデルメッシュ当たり判定
+                for (int i = 0; i < collisionModel.modelMeshCol.Length && !colflg; ++i) {//モデルメッシュ当たり判定
                    
                     collisionModel.modelMeshCol[i].hitflg1 = modelBS.Intersects(collisionModel.modelMeshCol[i].bb);
                 
@@ -132,7 +131,7 @@ namespace RalveRio{
             //モデルの𦙩交判定
             if (hitflg) {
                 //頂点と頂点の情報を手に入れる
-                for (int i = 0; i < collisionModel.modelMeshCol.Length; ++i) {//モデルメッシュ当たり判定
+                for (int i = 0; i < collisionModel.modelMeshCol.Length && !colflg; ++i) {//モデルメッシュ当たり判定
 
                     collisionModel.modelMeshCol[i].hitflg1 = modelBS.Intersects(collisionModel.modelMeshCol[i].bb);
 
@@ -213,7 +212,7 @@ namespace RalveRio{
             cellIndex = Get2DMortonNumber(indexX, indexY, indexZ);
 
             if ((octTree.OctBox.Min.X < CheckPos.X && octTree.OctBox.Max.X > CheckPos.X) && (octTree.OctBox.Min.Z < CheckPos.Z && octTree.OctBox.Max.Z > CheckPos.Z) &&
-                (octTree.OctBox.Min.Y < CheckPos.Y && octTree.OctBox.Max.Y > CheckPos.Y) && (cellIndex >= 0 &&cellIndex <= octTree.ChildrenNode.Count)) {
+                (octTree.OctBox.Min.Y < CheckPos.Y && octTree.OctBox.Max.Y > CheckPos.Y) && (cellIndex >= 0 &&cellIndex < octTree.ChildrenNode.Count)) {
 
                 Position = GetLandHeight(Pos, colDir, octTree.ChildrenNode[cellIndex].triangles, out Normal, out matCol, out colflg);
             }
@@ -283,7 +282,7 @@ namespace RalveRio{
             // Only the upper side is clamped here. Positions at or above Max.Y map to the top
             // layer instead of overflowing indexY.
             if (Pos.Y >= octTree.OctBox.Max.Y) {
-                y = octTree.OctBox.Max.Y;
+                y = octTree.OctBox.Max.Y - octTree.uY * 0.5f;
             }
             else {
                 y = Pos.Y;
@@ -296,7 +295,7 @@ namespace RalveRio{
             cellIndex = Get2DMortonNumber(indexX, indexY, indexZ);
             // When the index exceeds the node count, the method falls back to cell 0 instead of
             // returning an invalid index.
-            if (cellIndex <= octTree.ChildrenNode.Count)
+            if (cellIndex < octTree.ChildrenNode.Count)
                 return cellIndex;
 
             return 0;
@@ -560,9 +559,9 @@ namespace RalveRio{
                         }
                         flg = true;
                     }
-                    // ref1 is refreshed after every triangle hit, even one beyond r. While temp is
-                    // still zero, this makes ref1 the distance from Pos to the origin.
-                    ref1 = Vector3.Distance(temp, Pos);
+                    // ref1 is only tightened once a hit within the segment has been accepted.
+                    if (flg)
+                        ref1 = Vector3.Distance(temp, Pos);
                 }
             }
 

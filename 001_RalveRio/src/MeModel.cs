@@ -63,12 +63,11 @@ namespace RalveRio
         /// </summary>
         private Vector3[] getMeshVertex(ModelMesh mesh, ModelMeshPart MeshParts, Matrix[] trans)
         {
-            // Sized from the whole mesh buffer, not just this part. Entries beyond NumVertices
-            // stay at zero, and positions copies them too.
-            VertexPosition[] vertices = new VertexPosition[mesh.VertexBuffer.SizeInBytes / MeshParts.VertexStride];
+            // Sized for this part's vertices only, so no zero entries join its positions.
+            VertexPosition[] vertices = new VertexPosition[MeshParts.NumVertices];
             // VertexPosition reads only the first 12 bytes of each vertex at the part's stride, so
             // the buffer's layout must begin with a Vector3 position.
-            mesh.VertexBuffer.GetData<VertexPosition>(MeshParts.BaseVertex * MeshParts.VertexStride, vertices, 0, MeshParts.NumVertices, MeshParts.VertexStride);
+            mesh.VertexBuffer.GetData<VertexPosition>(MeshParts.StreamOffset + MeshParts.BaseVertex * MeshParts.VertexStride, vertices, 0, MeshParts.NumVertices, MeshParts.VertexStride);
 
             Vector3[] positions = new Vector3[vertices.Length];
             for (int i = 0; i < vertices.Length; i++)
@@ -121,7 +120,7 @@ namespace RalveRio
                 for (int i = 0; i < MeshParts.PrimitiveCount * 3; i += 3)
                 {
                     // Indices are used as offsets into vertexPosition without adding BaseVertex.
-                    // This matches because getMeshVertex already starts its read at BaseVertex.
+                    // This matches because getMeshVertex already starts its read at the part's first vertex.
                     triangle[j].pointA = Vector3.Transform(vertexPosition[indices[MeshParts.StartIndex + i]], boneTransform);
                     triangle[j].pointB = Vector3.Transform(vertexPosition[indices[MeshParts.StartIndex + i + 1]], boneTransform);
                     triangle[j].pointC = Vector3.Transform(vertexPosition[indices[MeshParts.StartIndex + i + 2]], boneTransform);

@@ -96,8 +96,8 @@ namespace RalveRio
         }
 
         /// <summary>
-        /// Tests on the X/Z plane only, so height is ignored; the bottom-left corner comes from
-        /// this node's field, not from the bottoml argument.
+        /// Tests on the X/Z plane only, so height is ignored: X from topl to topr, Z from topl to
+        /// bottoml.
         /// </summary>
         public bool CheckPointCol(Vector3 point, Vector3 topl, Vector3 topr,Vector3 bottoml)
         {
@@ -106,11 +106,11 @@ namespace RalveRio
             Vector2 p = new Vector2(point.X, point.Z);
             Vector2 tl = new Vector2(topl.X, topl.Z);
             Vector2 tr = new Vector2(topr.X, topr.Z);
-            Vector2 bl = new Vector2(this.bl.X, this.bl.Z);
+            Vector2 bl = new Vector2(bottoml.X, bottoml.Z);
 
             // Both ranges are inclusive, so a point on a shared edge passes for each neighbouring
             // node.
-            if ((tl.X <= p.X && p.X <= tr.X && tl.Y <= p.Y && p.Y <= tr.Y) && (tl.X <= p.X && p.X <= bl.X && tl.Y <= p.Y && p.Y <= bl.Y))
+            if (tl.X <= p.X && p.X <= tr.X && tl.Y <= p.Y && p.Y <= bl.Y)
             {
                 f = true;
             }
