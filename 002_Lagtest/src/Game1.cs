@@ -208,12 +208,9 @@ namespace Lagtest
                 runningz += runspeed * 2f * (float)Math.Cos(radius);
                 animationname = "run";
             }
-            // Releasing Up also resets the target clip to stand, which can cut a running bounce
-            // clip short while its timer keeps counting.
             if (keyboardstate.IsKeyUp(Keys.Up) && k1 == 0)
             {
                 animationname = "stand";
-                matoanimationname = "stand";
             }
             // Turning stays active during attacks; each update turns 5 degrees, and radius is
             // never wrapped, so it grows without bound.
