@@ -67,8 +67,8 @@ namespace RalveRio
         }
 
         /// <summary>
-        /// Maps the box so that X and Y land in -1..1 and Z lands in Z offset terms scaled by
-        /// 1/(max-min); any box axis of zero width divides by zero.
+        /// Maps the box so that X and Y land in -1..1 and Z lands in 0..1; any box axis of zero
+        /// width divides by zero.
         /// </summary>
         Matrix ScaleMatrixToFit(Matrix pOut, Vector3 pMax, Vector3 pMin)
         {
@@ -85,7 +85,7 @@ namespace RalveRio
             pOut.M13 = 0.0f;
             pOut.M23 = 0.0f;
             pOut.M33 = 1.0f / (pMax.Z - pMin.Z);
-            pOut.M43 = -(pMax.Z + pMin.Z) / (pMax.Z - pMin.Z);
+            pOut.M43 = -pMin.Z / (pMax.Z - pMin.Z);
 
             pOut.M14 = 0.0f;
             pOut.M24 = 0.0f;
@@ -166,11 +166,10 @@ namespace RalveRio
                     vMax = bb.Max;
                     vMin = bb.Min;
                 }
-                // Fits the warped points into clip space; matN is then multiplied on again after
-                // the fit.
+                // Fits the warped points into clip space; the fit is applied after matN.
                 this.matProj = this.ScaleMatrixToFit(this.matProj, vMax, vMin);
 
-                this.matProj *= matN;
+                this.matProj = matN * this.matProj;
             }
 
             Matrix matWVP = matView * this.matProj;
