@@ -649,6 +649,7 @@ namespace RalveRio
         }
         public void ResetBoneMatrixP()
         {
+            boneManipulators.Clear();
         }
         private struct BoneManipulator
         {
@@ -767,13 +768,13 @@ namespace RalveRio
                 }
                 else
                 {
-                    // Bones at or beyond the length of Keyframes2, and bones with null Keyframes,
+                    // Bones at or beyond the length of Keyframes2, and bones with null Keyframes2,
                     // keep whatever boneTransforms already held.
                     for (int index = 0; index < boneTransforms.Length; index++)
                     {
                         if (index < currentClipValue.Keyframes2.Length)
                         {
-                            if (currentClipValue.Keyframes[index] != null)
+                            if (currentClipValue.Keyframes2[index] != null)
                             {
                                 Matrix m = Matrix.Identity;
                                 foreach (BoneManipulator manipulator in boneManipulators)
@@ -796,7 +797,7 @@ namespace RalveRio
                 // incoming clip or window, and the result replaces boneTransforms.
                 if (MotionChange)
                 {
-                    blend += fBlend;
+                    blend = Math.Min(blend + fBlend, 1f);
                     
                     if (!isFBX)
                     {
@@ -808,6 +809,10 @@ namespace RalveRio
                         {
                             curboneTransforms = GetTransformsFromTime(curstartTime);
                         }
+                        else
+                        {
+                            curboneTransforms = GetTransformsFromTime2(curstartTime);
+                        }
                     }
 
 
@@ -817,9 +822,9 @@ namespace RalveRio
                     }
 
                 }
-                // The switch happens once blend passes 1. Keyframe reading restarts at 0, and for
+                // The switch happens once blend reaches 1. Keyframe reading restarts at 0, and for
                 // an AnimationSet playback jumps to the new window's start.
-                if (blend > 1)
+                if (blend >= 1)
                 {
                     if (!isFBX)
                     {
@@ -831,9 +836,8 @@ namespace RalveRio
                     else
                     {
                         currentTimeValue = curstartTime;
-                        // This uses a literal 60 instead of FPS, so it agrees with the conversion
-                        // in ChangeClip only while FPS is 60.
-                        endTime = TimeSpan.FromMilliseconds(currentAnimationSet.endTime / 60f * 1000f);
+                        startTime = curstartTime;
+                        endTime = TimeSpan.FromMilliseconds(currentAnimationSet.endTime / FPS * 1000f);
                         animationSet = currentAnimationSet;
                         currentAnimationSet = null;
                     }
@@ -984,7 +988,7 @@ namespace RalveRio
                 {
                     if (index < currentClipValue.Keyframes2.Length)
                     {
-                        if (currentClipValue.Keyframes[index] != null)
+                        if (currentClipValue.Keyframes2[index] != null)
                         {
                             Matrix m = Matrix.Identity;
                             
@@ -1006,14 +1010,14 @@ namespace RalveRio
 
             if (MotionChange)
             {
-                blend += fBlend;
+                blend = Math.Min(blend + fBlend, 1f);
 
                 if (!isFBX)
                 {
                     GetCurBonetransforms(currentClipValue1);
                 }
                 else {
-                    if (frame > 1) {
+                    if (frame >= 1) {
                         curboneTransforms = GetTransformsFromTime2(curstartTime);
                     }
                     else {
@@ -1028,7 +1032,7 @@ namespace RalveRio
                 }
 
             }
-            if (blend > 1)
+            if (blend >= 1)
             {
                 if (!isFBX)
                 {
@@ -1040,9 +1044,8 @@ namespace RalveRio
                 else
                 {
                     currentTimeValue = curstartTime;
-                    // This uses a literal 60 instead of FPS, so it agrees with the conversion in
-                    // ChangeClip only while FPS is 60.
-                    endTime = TimeSpan.FromMilliseconds(currentAnimationSet.endTime / 60f * 1000f);
+                    startTime = curstartTime;
+                    endTime = TimeSpan.FromMilliseconds(currentAnimationSet.endTime / FPS * 1000f);
                     animationSet = currentAnimationSet;
                     currentAnimationSet = null;
                 }
@@ -1054,9 +1057,9 @@ namespace RalveRio
             }
         }
         /// <summary>
-        /// With flg false, every local transform is replaced by its manipulator, or by identity
-        /// when a bone has none. With flg true, only the manipulator's rotation is kept, together
-        /// with the bone's current translation.
+        /// With flg false, a local transform is replaced by its manipulator, and a bone with none
+        /// keeps its pose. With flg true, only the manipulator's rotation is kept, together with
+        /// the bone's current translation.
         /// </summary>
         public void UpdateSkinTransform(Matrix rootTransform,bool flg)
         {
@@ -1065,7 +1068,7 @@ namespace RalveRio
             {
                 for (int index = 0; index < boneTransforms.Length; index++)
                 {
-                    Matrix m = Matrix.Identity;
+                    Matrix m = boneTransforms[index];
                     foreach (BoneManipulator manipulator in boneManipulators)
                     {
                         if (skinningDataValue.BoneMap[manipulator.BoneName] == index)
@@ -1080,7 +1083,7 @@ namespace RalveRio
             {
                 for (int index = 0; index < boneTransforms.Length; index++)
                 {
-                    Matrix m = Matrix.Identity;
+                    Matrix m = boneTransforms[index];
                     foreach (BoneManipulator manipulator in boneManipulators)
                     {
                         if (skinningDataValue.BoneMap[manipulator.BoneName] == index)
@@ -1150,8 +1153,8 @@ namespace RalveRio
         public int GetNowFrame(float FPS)
         {
             // numFlame is in milliseconds and the result is truncated. For example, 500 with an
-            // FPS of 60 gives 8.
-            int flame =(int)((numFlame / FPS));
+            // FPS of 60 gives 30.
+            int flame =(int)((numFlame * FPS / 1000f));
             return flame;
         }
         /// <summary>
@@ -1295,8 +1298,8 @@ namespace RalveRio
             Quaternion.CreateFromRotationMatrix(ref from, out fromRotation);
             Quaternion.CreateFromRotationMatrix(ref to, out toRotation);
             // The weight is blend, which grows by fBlend on each update while a change is pending.
-            // With the default 0.01, it passes 1 after about 101 updates, and then the change is
-            // completed.
+            // It stops at 1, which the default 0.01 reaches after about 101 updates, and then the
+            // change is completed.
             Quaternion.Lerp(ref fromRotation, ref toRotation, scale, out rotation);
             fromPosition.X = from.M41;
             fromPosition.Y = from.M42;
@@ -1507,11 +1510,12 @@ namespace RalveRio
         private Matrix[] GetTransformsFromTime2(TimeSpan ts)
         {
             Matrix[] transforms = new Matrix[skinningDataValue.BindPose.Count];
+            skinningDataValue.BindPose.CopyTo(transforms, 0);
             for (int index = 0; index < boneTransforms.Length; index++)
             {
                 if (index < currentClipValue.Keyframes2.Length)
                 {
-                    if (currentClipValue.Keyframes[index] != null)
+                    if (currentClipValue.Keyframes2[index] != null)
                     {
                         transforms[index] = currentClipValue.getTransform(index, ts);
                     }
