@@ -16,8 +16,7 @@ namespace RalveRio
 
         public MorphTarget(Model model)
         {
-            // Both dictionaries are keyed by part number that restarts at zero for each mesh, so a
-            // model with more than one mesh throws on the duplicate key.
+            // Both dictionaries are keyed by one part number counted across the whole model.
             this.vertexPosition = this.setMorphTerget(model);
             this.vertexNormal = this.setMorphTergetN(model);
         }
@@ -25,6 +24,7 @@ namespace RalveRio
         private Dictionary<int, List<Vector3>> setMorphTerget(Model model)
         {
             Dictionary<int, List<Vector3>> mDic = new Dictionary<int, List<Vector3>>();
+            int partNum = 0;
 
             foreach (ModelMesh mesh in model.Meshes)
             {
@@ -32,7 +32,6 @@ namespace RalveRio
                 byte[] vertexData = new byte[mesh.VertexBuffer.SizeInBytes];
                 mesh.VertexBuffer.GetData(vertexData);
 
-                int partNum = 0;
                 foreach (ModelMeshPart part in mesh.MeshParts)
                 {
                     List<Vector3> positionList = new List<Vector3>();
@@ -80,13 +79,13 @@ namespace RalveRio
         private Dictionary<int, List<Vector3>> setMorphTergetN(Model model)
         {
             Dictionary<int, List<Vector3>> mDic = new Dictionary<int, List<Vector3>>();
+            int partNum = 0;
 
             foreach (ModelMesh mesh in model.Meshes)
             {
                 byte[] vertexData = new byte[mesh.VertexBuffer.SizeInBytes];
                 mesh.VertexBuffer.GetData(vertexData);
 
-                int partNum = 0;
                 foreach (ModelMeshPart part in mesh.MeshParts)
                 {
                     List<Vector3> normalList = new List<Vector3>();

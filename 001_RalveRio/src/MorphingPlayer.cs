@@ -9,8 +9,8 @@ using Microsoft.Xna.Framework.Content;
 namespace RalveRio
 {
     /// <summary>
-    /// Blends every mesh's vertex positions from the current pose toward a new target, one step per
-    /// PlayMorph call, and writes the result back into each mesh's vertex buffer.
+    /// Blends every mesh's vertex positions and normals from the current pose toward a new target,
+    /// one step per PlayMorph call, and writes the result back into each mesh's vertex buffer.
     /// </summary>
     public class MorphingPlayer
     {
@@ -47,13 +47,13 @@ namespace RalveRio
                  
                 if (curMorph != null)
                 {
-                    // The weight grows by the captured step on each call; with a step of 0.25 the
-                    // blend passes 0.25, 0.5, 0.75, 1.0 and finishes on the fifth call at 1.25.
-                    abc += fweight;
+                    // The weight grows by the captured step on each call and stops at 1; with a
+                    // step of 0.25 the blend passes 0.25, 0.5, 0.75 and finishes at 1.0.
+                    abc = Math.Min(abc + fweight, 1f);
+                    int index = 0;
                     foreach (ModelMesh mesh in mmodel.Meshes)
                     {
                         
-                        int index = 0;
                         byte[] vertexData = new byte[mesh.VertexBuffer.SizeInBytes];
                         mesh.VertexBuffer.GetData(vertexData);
 
@@ -63,8 +63,7 @@ namespace RalveRio
                             Vector3[] position = new Vector3[part.NumVertices];
                             Vector3[] normal = new Vector3[part.NumVertices];
 
-                            // The index counts meshes, not parts, so every part of one mesh reads
-                            // the same position and normal lists.
+                            // The index counts parts across the whole model, as MorphTarget keys them.
                             List<Vector3> morphingPV = Morph.vertexPosition[index];
                             List<Vector3> curPV = curMorph.vertexPosition[index];
 
@@ -80,9 +79,9 @@ namespace RalveRio
                             foreach (VertexElement vert in part.VertexDeclaration.GetVertexElements())
                             {
 
-                                // Only the first Vector3 position element is rewritten; blended
-                                // normals are computed but never written to the buffer.
-                                if (vert.VertexElementUsage == VertexElementUsage.Position && vert.VertexElementFormat == VertexElementFormat.Vector3 && vert.UsageIndex == 0)
+                                // The first Vector3 position and normal elements are rewritten.
+                                Vector3[] values = vert.VertexElementUsage == VertexElementUsage.Position ? position : normal;
+                                if ((vert.VertexElementUsage == VertexElementUsage.Position || vert.VertexElementUsage == VertexElementUsage.Normal) && vert.VertexElementFormat == VertexElementFormat.Vector3 && vert.UsageIndex == 0)
                                 {
                                     int k, kmax, count;
                                     k = part.StreamOffset + vert.Offset;
@@ -93,25 +92,24 @@ namespace RalveRio
                                     count = 0;
                                     while (k < kmax)
                                     {
-                                        Array.Copy(BitConverter.GetBytes(position[count].X), 0, vertexData, k, sizeof(float));
-                                        Array.Copy(BitConverter.GetBytes(position[count].Y), 0, vertexData, k + 4, sizeof(float));
-                                        Array.Copy(BitConverter.GetBytes(position[count].Z), 0, vertexData, k + 8, sizeof(float));
+                                        Array.Copy(BitConverter.GetBytes(values[count].X), 0, vertexData, k, sizeof(float));
+                                        Array.Copy(BitConverter.GetBytes(values[count].Y), 0, vertexData, k + 4, sizeof(float));
+                                        Array.Copy(BitConverter.GetBytes(values[count].Z), 0, vertexData, k + 8, sizeof(float));
                                         count++;
                                         k += part.VertexStride;
 
                                     }
                                 }
                             }                            
+                            index++;
                         }
 
                         mesh.VertexBuffer.SetData(vertexData);
-                        index++;
                     }
                 }
             
-                // The step that pushes the weight past 1 is still drawn, so the last frame
-                // extrapolates slightly beyond the target before it becomes the new base pose.
-                if (abc > 1)//変化終了で、再生モードへ
+                // The step that reaches 1 draws the target, which becomes the new base pose.
+                if (abc >= 1)//変化終了で、再生モードへ
                 {
                     Morph = curMorph;
                     abc = 0f;

@@ -13,12 +13,25 @@ namespace RalveRio
         {
         }
         /// <summary>
-        /// RenderScreen reads vertexDecl, verts (at least four entries) and ib (six indices, two
-        /// triangles) as they are, so all three must be assigned before it is called.
+        /// LoadContent creates vertexDecl, verts (four entries) and ib (six indices, two clockwise
+        /// triangles), which RenderScreen reads.
         /// </summary>
         VertexDeclaration vertexDecl;
         VertexPositionTexture[] verts;
         short[] ib;
+        protected override void LoadContent()
+        {
+            vertexDecl = new VertexDeclaration(GraphicsDevice, VertexPositionTexture.VertexElements);
+            // Texture coordinates of the corners RenderScreen writes: bottom-right, bottom-left,
+            // top-left, top-right.
+            verts = new VertexPositionTexture[4];
+            verts[0].TextureCoordinate = new Vector2(1, 1);
+            verts[1].TextureCoordinate = new Vector2(0, 1);
+            verts[2].TextureCoordinate = new Vector2(0, 0);
+            verts[3].TextureCoordinate = new Vector2(1, 0);
+            ib = new short[] { 0, 1, 2, 2, 3, 0 };
+            base.LoadContent();
+        }
         /// <summary>
         /// 명시적으로 전체 화면 사각형을 그린다.
         /// </summary>

@@ -14,8 +14,8 @@ using Microsoft.Xna.Framework.Storage;
 namespace RalveRio
 {
     /// <summary>
-    /// Tracks the PrintScreen key and the next free screenshot file number. This component never
-    /// writes a file itself.
+    /// Tracks the PrintScreen key and the next free screenshot file number; releasing the key saves
+    /// the back buffer as that numbered .bmp.
     /// </summary>
     public class ScreenShotComponent : GameComponent
     {
@@ -45,6 +45,11 @@ namespace RalveRio
             else if (press == true)
             {
                 press = false;
+                PresentationParameters pp = graphics.PresentationParameters;
+                ResolveTexture2D texture = new ResolveTexture2D(graphics, pp.BackBufferWidth, pp.BackBufferHeight, 1, pp.BackBufferFormat);
+                graphics.ResolveBackBuffer(texture);
+                Directory.CreateDirectory(Path.Combine(StorageContainer.TitleLocation, "ScreenShot"));
+                texture.Save(ScreenshotNameBuilder(screenShotNum++), ImageFileFormat.Bmp);
             }
             base.Update(gameTime);
         }

@@ -131,12 +131,12 @@ namespace RalveRio
         public Vector3 Normal;
         //色
         public Color Color;
+        //テクスチャ座標
+        public Vector2 TextureCoordinate;
         //従法線？
         public Vector3 Binormal;
         //接線？
         public Vector3 Tangent;
-        //テクスチャ座標
-        public Vector2 TextureCoordinate;
 
         /// <summary>
         /// Constructor.
