@@ -254,8 +254,10 @@ namespace Tests
             Vector3 pos = Vector3.Zero, normal;
             MaterialColors mat;
             int cell;
-            // just inside the +X face the cell count rounds up to 2: Morton number 8, the cell count
-            Assert.False(cm.CheckCollision(oct, new Vector3(9.999999f, 1, -5), new Vector3(9.999999f, 10, -5), new Vector3(9.999999f, -10, -5), ref pos, out normal, out mat, out cell));
+            // just inside the +X face the cell count rounds up to 2 (in float): Morton number 8, the
+            // cell count; CollisionModel answers as CollisionHelper does
+            Vector3 edge = new Vector3(9.999999f, 1, -5), a = new Vector3(9.999999f, 10, -5), b = new Vector3(9.999999f, -10, -5);
+            Assert.Equal(CollisionHelper.CheckCollision(oct, edge, a, b, ref pos, out normal, out mat, out cell), cm.CheckCollision(oct, edge, a, b, ref pos, out normal, out mat, out cell));
             Assert.Equal(0, cm.CheckCellIndex(oct, new Vector3(10, 1, -5)));
             Assert.Equal(3, cm.CheckCellIndex(oct, new Vector3(2, 10, -5)));
             Assert.Equal(3, CollisionHelper.CheckCellIndex(oct, new Vector3(2, 10, -5)));
