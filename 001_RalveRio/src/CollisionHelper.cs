@@ -364,7 +364,7 @@ namespace RalveRio
         /// <param name="x">int</param>
         /// <param name="y">int</param>
         /// <returns>unit</returns>
-        private static int Get2DMortonNumber(int x, int y)
+        internal static int Get2DMortonNumber(int x, int y)
         {
             uint answer = BitSeparate32(x) | (BitSeparate32(y) << 1);
             // The result is truncated to 16 bits, so 2D cell coordinates above 255 wrap to a

@@ -24,10 +24,7 @@ namespace RalveRio
             for (int x = 0; x < n; x++)
                 for (int z = 0; z < n; z++)
                 {
-                    // Morton number: x in the even bits, z in the odd ones
-                    int i = 0;
-                    for (int b = 0; b < depth; b++)
-                        i |= ((x >> b) & 1) << (2 * b) | ((z >> b) & 1) << (2 * b + 1);
+                    int i = CollisionHelper.Get2DMortonNumber(x, z);
                     cells[i] = new OctNode();
                     cells[i].bb = new BoundingBox(new Vector3(QuadBox.Min.X + x * uX, QuadBox.Min.Y, QuadBox.Min.Z + z * uZ),
                                                   new Vector3(QuadBox.Min.X + (x + 1) * uX, QuadBox.Max.Y, QuadBox.Min.Z + (z + 1) * uZ));
