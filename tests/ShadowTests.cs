@@ -79,29 +79,34 @@ namespace Tests
             Assert.Equal(16, lisp.vecList.Count);
         }
 
+        static readonly BoundingBox Bounds = new BoundingBox(new Vector3(-50, 0, -50), new Vector3(50, 10, 50));
+
+        static void Pssm(int splitCount, out Matrix[] light, out float[] lightFar, out Matrix[] view, out Matrix[] proj, out Viewport[] viewports)
+        {
+            var game = new Game();
+            new GraphicsDeviceManager(game);
+            var pssm = new PSSM(game.GraphicsDevice) { splitCount = splitCount };
+            pssm.AddBoundingBox(Bounds);
+            pssm.SetLightParam(new Vector3(100, 200, 100), Vector3.Zero, Vector3.Up, 2 * Fov, 1, 500);
+            pssm.SetCameraParam(new Vector3(0, 10, 60), Vector3.Zero, Vector3.Up, 4f / 3, Fov, 1, 1000);
+            pssm.ReturnPSSMLightMatrix(out light, out lightFar, 1);
+            pssm.ReturnPSSMCameraMatrix(out view, out proj, out viewports);
+            Assert.Equal(1, game.GraphicsDevice.Viewport.MaxDepth);
+        }
+
         // R11: the splits run from near to just past the bounds; one light matrix and one viewport each.
         [Fact]
         public void PssmGivesOneLightMatrixAndViewportPerSplit()
         {
-            var game = new Game();
-            new GraphicsDeviceManager(game);
-            var pssm = new PSSM(game.GraphicsDevice) { splitCount = 3 };
-            var bounds = new BoundingBox(new Vector3(-50, 0, -50), new Vector3(50, 10, 50));
-            pssm.AddBoundingBox(bounds);
-            pssm.SetLightParam(new Vector3(100, 200, 100), Vector3.Zero, Vector3.Up, 2 * Fov, 1, 500);
-            Vector3 eye = new Vector3(0, 10, 60);
-            pssm.SetCameraParam(eye, Vector3.Zero, Vector3.Up, 4f / 3, Fov, 1, 1000);
-
             Matrix[] light, view, proj;
             float[] lightFar;
             Viewport[] viewports;
-            pssm.ReturnPSSMLightMatrix(out light, out lightFar, 1);
-            pssm.ReturnPSSMCameraMatrix(out view, out proj, out viewports);
+            Pssm(3, out light, out lightFar, out view, out proj, out viewports);
             Assert.Equal(3, light.Length);
             Assert.Equal(3, lightFar.Length);
             Assert.Equal(3, view.Length);
 
-            float far = -bounds.GetCorners().Min(c => Vector3.Transform(c, view[0]).Z) + 1;
+            float far = -Bounds.GetCorners().Min(c => Vector3.Transform(c, view[0]).Z) + 1;
             float near = 1;
             for (int i = 0; i < 3; i++)
             {
@@ -120,7 +125,25 @@ namespace Tests
                 Assert.Equal(1, clip.Max(c => c.Y), 3);
             }
             Assert.Equal(far, near, 2);
-            Assert.Equal(1, game.GraphicsDevice.Viewport.MaxDepth);
+        }
+
+        // Issue 14: a split count of 0 is raised to 1 before the split distances are made.
+        [Fact]
+        public void PssmTakesASplitCountOfZeroAsOne()
+        {
+            Matrix[] light, view, proj, light1, view1, proj1;
+            float[] lightFar, lightFar1;
+            Viewport[] viewports, viewports1;
+            Pssm(0, out light, out lightFar, out view, out proj, out viewports);
+            Pssm(1, out light1, out lightFar1, out view1, out proj1, out viewports1);
+            Assert.Single(light);
+            Assert.Single(viewports);
+            Assert.Equal(light1, light);
+            Assert.Equal(lightFar1, lightFar);
+            Assert.Equal(view1, view);
+            Assert.Equal(proj1, proj);
+            Assert.Equal(0, viewports[0].MinDepth);
+            Assert.Equal(1, proj[0].M43 / proj[0].M33, 2);
         }
     }
 }

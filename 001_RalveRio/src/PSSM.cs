@@ -325,11 +325,11 @@ namespace RalveRio
             List<Matrix> arr_LightViewProjection = new List<Matrix>();
             List<float> arr_fFar = new List<float>();
 
-            AdjustCameraPlanes(Bounds);
-            CalculateSplitDistances();
-
             if (splitCount < 1)
                 splitCount = 1;
+
+            AdjustCameraPlanes(Bounds);
+            CalculateSplitDistances();
 
             for (int i = 0; i < splitCount; i++)
             {
@@ -363,11 +363,11 @@ namespace RalveRio
             List<Matrix> arr_Projection = new List<Matrix>();
             List<Viewport> arr_viewport = new List<Viewport>();
 
-            AdjustCameraPlanes(Bounds);
-            CalculateSplitDistances();
-
             if (splitCount < 1)
                 splitCount = 1;
+
+            AdjustCameraPlanes(Bounds);
+            CalculateSplitDistances();
 
             for (int i = 0; i < splitCount; i++)
             {
