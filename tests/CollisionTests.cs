@@ -245,6 +245,23 @@ namespace Tests
                 new Vector3(10.25f, 5, 0.25f), new Vector3(10.25f, -5, 0.25f), out pos, out normal));
         }
 
+        // Issue 13: the model's sphere is placed by the bone transforms, as its triangles are
+        [Fact]
+        public void MeshUnderAMovedBoneIsHit()
+        {
+            CollisionModel cm = new CollisionModel(TestAssets.Load<Model>("bones 2 -1 " + TestAssets.M(Matrix.Identity)
+                + " 0 " + TestAssets.M(Matrix.CreateTranslation(new Vector3(300, 0, 300))) + " meshes 1\n1 16 tag null parts 1\n"
+                + Part("1 0 0", -10, 5, -10, 10, 5, -10, -10, 5, 10, 10, 5, -10, 10, 5, 10, -10, 5, 10) + "tag null"));
+            var sphere = new BoundingSphere(new Vector3(300, 0, 300), 10);
+            Vector3 top = new Vector3(300, 10, 300), bottom = new Vector3(300, -10, 300), pos, normal;
+            MaterialColors mat;
+            Assert.True(CollisionHelper.CheckCollision(sphere, cm, top, bottom, out pos, out normal, out mat));
+            Near(new Vector3(300, 5, 300), pos);
+            Near(Vector3.Up, normal);
+            Assert.True(cm.CheckCollision(sphere, cm, top, bottom, out pos, out normal));
+            Near(new Vector3(300, 5, 300), pos);
+        }
+
         // Issue 6 (index Count) and above the top (the top layer, not cell 0)
         [Fact]
         public void OctCellIndexStaysInTheTree()

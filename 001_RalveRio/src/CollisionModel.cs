@@ -35,8 +35,9 @@ namespace RalveRio{
               
                 modelMeshCol[i] = new ModelMeshCol(model.Meshes[i], transforms);
 
-                // Each mesh sphere is merged into the running total, which starts as mesh 0's.
-                bs = BoundingSphere.CreateMerged(i == 0 ? model.Meshes[0].BoundingSphere : bs, model.Meshes[i].BoundingSphere);
+                // Each mesh's collision sphere, placed by the bone transforms, is merged into the
+                // running total, which starts as mesh 0's.
+                bs = BoundingSphere.CreateMerged(i == 0 ? modelMeshCol[0].bs : bs, modelMeshCol[i].bs);
 
                 BoundingBox[] meshBB = new BoundingBox[modelMeshCol[i].meshPartCol.Length];
 
