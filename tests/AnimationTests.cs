@@ -146,6 +146,25 @@ namespace Tests
             }
         }
 
+        // Issue 12: a change toward a per-bone clip blends toward that clip's bones, not the bind pose
+        [Fact]
+        public void ChangeClipBlendsTowardAPerBoneClip()
+        {
+            Keyframe[][] turn = { null, new[] { new Keyframe(1, Ms(0), RotZ90 * T(0, 10, 0)) } };
+            Model model = Chain("0", Hold("still", Matrix.Identity), new AnimationClip(Ms(1000), new List<Keyframe>(), turn) { Name = "bones" });
+            foreach (bool boneTransform in new[] { false, true })
+            {
+                AnimationPlayer p = new AnimationPlayer(model);
+                p.StartClip("still");
+                Step(p, boneTransform, 100);
+                p.ChangeClip("bones", 0.5f);
+                Step(p, boneTransform, 100);
+                Near(Matrix.CreateRotationZ((float)Math.PI / 4) * T(0, 10, 0), p.GetBoneTransforms(1));
+                Step(p, boneTransform, 100);
+                Near(RotZ90 * T(0, 10, 0), p.GetBoneTransforms(1));
+            }
+        }
+
         // Also fails on the window's start not being taken over on a change, and on the literal 60
         // in place of FPS (Update and UpdateBoneTransform).
         [Fact]

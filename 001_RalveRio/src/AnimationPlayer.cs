@@ -1248,9 +1248,14 @@ namespace RalveRio
         void GetCurBonetransforms(AnimationClip currentClipValue1)
         {
             // Replays from the bind pose at keyframe 0 on every call, sampling the incoming clip
-            // at currentTimeValue1.
+            // at currentTimeValue1. A per-bone clip is read bone by bone, as Update reads it.
             currentKeyframe1 = 0;
             skinningDataValue.BindPose.CopyTo(curboneTransforms, 0);
+            for (int index = 0; index < currentClipValue1.Keyframes2.Length && index < curboneTransforms.Length; index++)
+            {
+                if (currentClipValue1.Keyframes2[index] != null)
+                    curboneTransforms[index] = currentClipValue1.getTransform(index, currentTimeValue1);
+            }
             IList<Keyframe> keyframes = currentClipValue1.Keyframes;
 
             while (currentKeyframe1 < keyframes.Count)
