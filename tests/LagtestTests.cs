@@ -20,6 +20,7 @@ namespace Tests
             public Song AfterFarLunge, AfterHit;
             public KeyValuePair<string, Vector2>[] AtEnd;
             public int Pixel;
+            public int HitAt = 160;
             public Player(Game game) : base(game) { }
 
             void Key(Keys key, int down, int up)
@@ -34,7 +35,7 @@ namespace Tests
                 Key(Keys.Space, 40, 42);   // lunge from 600 units away
                 Key(Keys.Left, 70, 106);   // turn 36 * 5 degrees
                 Key(Keys.Up, 110, 150);    // run 40 updates back to the target
-                Key(Keys.Space, 160, 162); // lunge at it
+                Key(Keys.Space, HitAt, HitAt + 2); // lunge at it
                 if (Updates == 100) AfterFarLunge = MediaPlayer.Playing;
                 if (Updates == 170) AfterHit = MediaPlayer.Playing;
                 var device = Game.GraphicsDevice;
@@ -52,17 +53,23 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void PlaysARound()
+        static Player Play(int hitAt)
         {
             MediaPlayer.Playing = null;
             Player player;
             using (var game = new Lagtest.Game1())
             {
-                player = new Player(game);
+                player = new Player(game) { HitAt = hitAt };
                 game.Components.Add(player);
                 game.Run();
             }
+            return player;
+        }
+
+        [Fact]
+        public void PlaysARound()
+        {
+            Player player = Play(160);
             Assert.Equal(Enumerable.Range(0, 1200).Reverse(), player.Countdown);
             Assert.Null(player.AfterFarLunge);
             Assert.Equal("bound", player.AfterHit.Name);
@@ -70,6 +77,13 @@ namespace Tests
             Assert.Equal(new[] { new KeyValuePair<string, Vector2>("1!", new Vector2(500, 500)) }, player.AtEnd);
             Assert.Equal(System.Drawing.Color.CornflowerBlue.ToArgb(), player.Pixel);
             Assert.Equal(1381, player.Updates); // 1200 updates of the round, 180 of the score, then Exit
+        }
+
+        // Issue 19: a lunge at the target while the score is shown adds no point
+        [Fact]
+        public void NoPointAfterTheRound()
+        {
+            Assert.Equal(new[] { new KeyValuePair<string, Vector2>("0!", new Vector2(500, 500)) }, Play(1210).AtEnd);
         }
     }
 }

@@ -164,8 +164,8 @@ namespace Lagtest
                 animationname = "attack";
                 // Only one point per bounce: while the target is bouncing, matomovestart blocks
                 // further hits until it respawns. A lunge can still score only if it starts within
-                // 300 units.
-                if (Vector3.Distance(modelpos, matomodelpos) <= 300f && !matomovestart)
+                // 300 units, and none scores once the round is over.
+                if (Vector3.Distance(modelpos, matomodelpos) <= 300f && !matomovestart && !ending)
                 {
                     ++point;
                     MediaPlayer.Play(boundsong);
