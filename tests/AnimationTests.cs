@@ -143,6 +143,15 @@ namespace Tests
                 p.ChangeClip(((SkinningData)model.Tag).AnimationClips["move"], 1f);
                 Step(p, boneTransform, 100);
                 Assert.Equal(10, X(p), 3);
+
+                // each made clip is its own copy of clip 0 under its name, so a change between two goes ahead
+                AnimationPlayer made = new AnimationPlayer(model);
+                AnimationClip a = made.CreatAnimationClip(model, "a"), b = made.CreatAnimationClip(model, "b");
+                made.StartClip(model, a);
+                Step(made, boneTransform, 500);
+                made.ChangeClip(b, 1f);
+                Step(made, boneTransform, 100);
+                Assert.Equal(0, X(made), 3);  // "b" restarted at 0 ms
             }
         }
 

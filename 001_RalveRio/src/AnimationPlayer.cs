@@ -490,6 +490,7 @@ namespace RalveRio
         {
             SkinningData skinningData= model.Tag as SkinningData;
             AnimationClip animationClip = skinningData.AnimationClips[skinningData.AnimationIndex[0]];
+            animationClip = new AnimationClip(animationClip.Duration, animationClip.Keyframes, animationClip.Keyframes2);
             animationClip.Name = name;
             return animationClip;
         }
