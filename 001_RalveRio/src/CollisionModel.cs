@@ -43,9 +43,8 @@ namespace RalveRio{
 
                 for(int j=0;j< modelMeshCol[i].meshPartCol.Length;++j) {
                     meshBB[j] =  modelMeshCol[i].meshPartCol[j].bb;
-                    // bb starts as the default empty box at the origin. Because of this, the
-                    // merged box always contains the origin.
-                    bb = BoundingBox.CreateMerged(bb, meshBB[j]);
+                    // bb is seeded from the first part's box, so it holds only the parts.
+                    bb = BoundingBox.CreateMerged(i == 0 && j == 0 ? meshBB[0] : bb, meshBB[j]);
 
                     for (int k = 0; k < modelMeshCol[i].meshPartCol[j].vertexPosition.Length; ++k) {
                         tmpVct.Add(modelMeshCol[i].meshPartCol[j].vertexPosition[k]);

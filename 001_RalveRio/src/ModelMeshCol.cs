@@ -21,13 +21,13 @@ namespace RalveRio {
                 meshPartCol[i] = new MeshPartCol(mesh, mesh.MeshParts[i], transforms);
             }
 
-            // The box is seeded from part 0, so a mesh with no parts throws here.
+            // The box and the sphere are seeded from part 0, so a mesh with no parts throws here.
             bb = meshPartCol[0].bb;
+            bs = meshPartCol[0].bs;
 
             for (int i = 0; i < mesh.MeshParts.Count; ++i) {
 
-                // The sphere starts from a placeholder of radius 1 at (1,1,1), and every part is
-                // merged into it.
+                // Every part is merged in.
                 bs = BoundingSphere.CreateMerged(bs, meshPartCol[i].bs);
 
                 bb = BoundingBox.CreateMerged(bb, meshPartCol[i].bb);
