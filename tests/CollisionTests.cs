@@ -172,6 +172,12 @@ namespace Tests
             Assert.Equal(1, cell);
             Assert.Equal(1, cm.CheckCellIndex(quad, pos));
             Box(new Vector3(0, 0, -10), new Vector3(10, 4, 0), CollisionHelper.GetCellsBox(quad, new BoundingBox(new Vector3(1, 0, -6), new Vector3(3, 1, -4))));
+            // issue 18: a box reaching past the tree's corner counts in the corner cell
+            BoundingBox past = new BoundingBox(new Vector3(8, 0, -12), new Vector3(12, 1, -8));
+            Box(new Vector3(0, 0, -10), new Vector3(10, 4, 0), CollisionHelper.GetCellsBox(quad, past));
+            Box(new Vector3(0, 0, -10), new Vector3(10, 4, 0), cm.GetCellsBox(quad, past));
+            Assert.Equal(new[] { 1, 1, 1, 1 }, CollisionHelper.CheckCellIndex(quad, past));
+            Assert.Equal(new[] { 1, 1, 1, 1 }, cm.CheckCellIndex(quad, past));
 
             // oct cell 3 is the upper half (y 2..4) of that column, cell 4 is -X, lower, +Z
             pos = Vector3.Zero;

@@ -307,6 +307,9 @@ namespace RalveRio{
             // this order: (Max.X, Max.Z), (Max.X, Min.Z), (Min.X, Max.Z), (Min.X, Min.Z). The same
             // cell can appear more than once.
             int[] cellIndex = new int[4];
+            // A box reaching past the tree's edge counts in the edge cells.
+            Vector3 top = quadTree.QuadBox.Max - new Vector3(quadTree.uX, 0f, quadTree.uZ) * 0.5f;
+            bb = new BoundingBox(Vector3.Clamp(bb.Min, quadTree.QuadBox.Min, top), Vector3.Clamp(bb.Max, quadTree.QuadBox.Min, top));
 
             int indexX = (int)((bb.Max.X - quadTree.QuadBox.Min.X) / quadTree.uX);
             int indexZ = (int)((bb.Max.Z - quadTree.QuadBox.Min.Z) / quadTree.uZ);
@@ -334,6 +337,9 @@ namespace RalveRio{
         public BoundingBox GetCellsBox(QuadTree quadTree, BoundingBox bb) {
 
             int[] cellI = new int[4];
+            // A box reaching past the tree's edge counts in the edge cells.
+            Vector3 top = quadTree.QuadBox.Max - new Vector3(quadTree.uX, 0f, quadTree.uZ) * 0.5f;
+            bb = new BoundingBox(Vector3.Clamp(bb.Min, quadTree.QuadBox.Min, top), Vector3.Clamp(bb.Max, quadTree.QuadBox.Min, top));
 
             // Four of the eight corners from GetCorners are used: 0, 1, 4 and 5. Their XZ extremes
             // cover the box footprint, so Y is ignored in the quadtree.

@@ -20,6 +20,7 @@ namespace Microsoft.Xna.Framework
 
         public static Vector3 Normalize(Vector3 v) { v.Normalize(); return v; }
         public static float Dot(Vector3 a, Vector3 b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
+        public static Vector3 Clamp(Vector3 v, Vector3 min, Vector3 max) { return new Vector3(MathHelper.Clamp(v.X, min.X, max.X), MathHelper.Clamp(v.Y, min.Y, max.Y), MathHelper.Clamp(v.Z, min.Z, max.Z)); }
         public static float Distance(Vector3 a, Vector3 b) { Vector3 d = a - b; return (float)Math.Sqrt(Dot(d, d)); }
 
         public static Vector3 Cross(Vector3 a, Vector3 b)
