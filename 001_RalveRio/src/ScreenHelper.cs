@@ -28,17 +28,17 @@ namespace RalveRio
             // Blending is off, so the texture's alpha is ignored and the image replaces whatever
             // is already in the target. Every overload here opens and closes its own batch, so it
             // must not be called inside another Begin/End pair.
-            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
-            // The effect and pass are started after spriteBatch.Begin, so the pass's shader is
-            // active when the batch's sprite is sent to the device in End.
+            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
+            // Immediate sorting sets the batch's own shader at Begin, so the pass started after it
+            // keeps its shader for the sprite; Deferred would set the batch's shader again at End.
             effect.Begin();
 
             // Only the first pass of the current technique is used. Any further passes are
             // ignored.
             effect.CurrentTechnique.Passes[0].Begin();
             spriteBatch.Draw(texture, new Rectangle(0, 0, width, height), color);
-            // With Deferred sorting the sprite is only drawn here, so End must come before the
-            // pass is closed. Closing the pass first would draw without the shader.
+            // End comes before the pass is closed, so a sprite the batch still holds is drawn
+            // with the shader.
             spriteBatch.End();
             effect.CurrentTechnique.Passes[0].End();
 
@@ -46,7 +46,7 @@ namespace RalveRio
         }
         static public void DrawScreen(SpriteBatch spriteBatch, Texture2D texture, int width, int height,Effect effect)
         {
-            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
             effect.Begin();
 
             effect.CurrentTechnique.Passes[0].Begin();
@@ -58,7 +58,7 @@ namespace RalveRio
         }
         static public void DrawScreen(SpriteBatch spriteBatch, Texture2D texture, int width, int height, Effect effect,int passNo)
         {
-            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
             effect.Begin();
 
             // passNo must be a valid index into the current technique's passes, or the indexer
@@ -72,7 +72,7 @@ namespace RalveRio
         }
         static public void DrawScreen(SpriteBatch spriteBatch, Texture2D texture, int width, int height, Effect effect,Color color,int passNo)
         {
-            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
             effect.Begin();
 
             effect.CurrentTechnique.Passes[passNo].Begin();

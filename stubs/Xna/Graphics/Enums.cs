@@ -8,7 +8,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum PrimitiveType { TriangleList, TriangleStrip }
     public enum SaveStateMode { None, SaveState }
     public enum SpriteBlendMode { None }
-    public enum SpriteSortMode { Deferred }
+    public enum SpriteSortMode { Deferred, Immediate }
     public enum SurfaceFormat { Color, Vector4 }
     public enum TextureUsage { None, Linear }
     public enum VertexElementFormat { Vector2, Vector3, Vector4, Color, Byte4 }
