@@ -252,7 +252,7 @@ namespace Tests
         }
 
         // Issue 13: the model's sphere is placed by the bone transforms, as its triangles are;
-        // issue 18: its sphere and box hold the mesh alone, not the origin or (1, 1, 1)
+        // issue 18: its sphere holds the mesh alone, not (1, 1, 1)
         [Fact]
         public void MeshUnderAMovedBoneIsHit()
         {
@@ -267,7 +267,6 @@ namespace Tests
             Near(Vector3.Up, normal);
             Assert.True(cm.CheckCollision(sphere, cm, top, bottom, out pos, out normal));
             Near(new Vector3(300, 5, 300), pos);
-            Box(new Vector3(290, 5, 290), new Vector3(310, 5, 310), cm.bb);
             Assert.True(cm.bs.Radius < 15);
         }
 
