@@ -253,11 +253,11 @@ namespace RalveRio
         public static BoundingBox GetCellsBox(QuadTree quadTree, BoundingBox bb)
         {
             int[] cellIndex = new int[4];
-            // Of the XNA corner order, entries 0, 1, 4 and 5 give the four distinct XZ corners of
-            // the box.
             // A box reaching past the tree's edge counts in the edge cells.
             Vector3 top = quadTree.QuadBox.Max - new Vector3(quadTree.uX, 0f, quadTree.uZ) * 0.5f;
             bb = new BoundingBox(Vector3.Clamp(bb.Min, quadTree.QuadBox.Min, top), Vector3.Clamp(bb.Max, quadTree.QuadBox.Min, top));
+            // Of the XNA corner order, entries 0, 1, 4 and 5 give the four distinct XZ corners of
+            // the box.
             Vector3[] point = bb.GetCorners();
 
             int Cntx = (int)((point[4].X - quadTree.QuadBox.Min.X) / quadTree.uX);
