@@ -228,8 +228,7 @@ namespace RalveRio
             // entries can repeat when the box fits in one cell.
             int[] cellIndex = new int[4];
             // A box reaching past the tree's edge counts in the edge cells.
-            Vector3 top = quadTree.QuadBox.Max - new Vector3(quadTree.uX, 0f, quadTree.uZ) * 0.5f;
-            bb = new BoundingBox(Vector3.Clamp(bb.Min, quadTree.QuadBox.Min, top), Vector3.Clamp(bb.Max, quadTree.QuadBox.Min, top));
+            bb = quadTree.ClampToCells(bb);
 
             int Cntx = (int)((bb.Max.X - quadTree.QuadBox.Min.X) / quadTree.uX);
             int Cntz = (int)((bb.Max.Z - quadTree.QuadBox.Min.Z) / quadTree.uZ);
@@ -254,8 +253,7 @@ namespace RalveRio
         {
             int[] cellIndex = new int[4];
             // A box reaching past the tree's edge counts in the edge cells.
-            Vector3 top = quadTree.QuadBox.Max - new Vector3(quadTree.uX, 0f, quadTree.uZ) * 0.5f;
-            bb = new BoundingBox(Vector3.Clamp(bb.Min, quadTree.QuadBox.Min, top), Vector3.Clamp(bb.Max, quadTree.QuadBox.Min, top));
+            bb = quadTree.ClampToCells(bb);
             // Of the XNA corner order, entries 0, 1, 4 and 5 give the four distinct XZ corners of
             // the box.
             Vector3[] point = bb.GetCorners();

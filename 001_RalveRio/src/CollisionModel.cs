@@ -308,8 +308,7 @@ namespace RalveRio{
             // cell can appear more than once.
             int[] cellIndex = new int[4];
             // A box reaching past the tree's edge counts in the edge cells.
-            Vector3 top = quadTree.QuadBox.Max - new Vector3(quadTree.uX, 0f, quadTree.uZ) * 0.5f;
-            bb = new BoundingBox(Vector3.Clamp(bb.Min, quadTree.QuadBox.Min, top), Vector3.Clamp(bb.Max, quadTree.QuadBox.Min, top));
+            bb = quadTree.ClampToCells(bb);
 
             int indexX = (int)((bb.Max.X - quadTree.QuadBox.Min.X) / quadTree.uX);
             int indexZ = (int)((bb.Max.Z - quadTree.QuadBox.Min.Z) / quadTree.uZ);
@@ -338,8 +337,7 @@ namespace RalveRio{
 
             int[] cellI = new int[4];
             // A box reaching past the tree's edge counts in the edge cells.
-            Vector3 top = quadTree.QuadBox.Max - new Vector3(quadTree.uX, 0f, quadTree.uZ) * 0.5f;
-            bb = new BoundingBox(Vector3.Clamp(bb.Min, quadTree.QuadBox.Min, top), Vector3.Clamp(bb.Max, quadTree.QuadBox.Min, top));
+            bb = quadTree.ClampToCells(bb);
 
             // Four of the eight corners from GetCorners are used: 0, 1, 4 and 5. Their XZ extremes
             // cover the box footprint, so Y is ignored in the quadtree.

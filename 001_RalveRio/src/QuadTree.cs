@@ -32,5 +32,13 @@ namespace RalveRio
                 }
             ChildrenNode.AddRange(cells);
         }
+
+        // Clamps the box into the tree, half a cell inside its upper X and Z edges, so each corner
+        // lies in a cell.
+        internal BoundingBox ClampToCells(BoundingBox bb)
+        {
+            Vector3 top = QuadBox.Max - new Vector3(uX, 0f, uZ) * 0.5f;
+            return new BoundingBox(Vector3.Clamp(bb.Min, QuadBox.Min, top), Vector3.Clamp(bb.Max, QuadBox.Min, top));
+        }
     }
 }
