@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Skinned animation (jobs R1-R6) on a three-bone chain b0-b1-b2, 10 apart along Y, loaded as a
+    /// Skinned animation on a three-bone chain b0-b1-b2, 10 apart along Y, loaded as a
     /// model asset so the project's readers build its SkinningData. The "ramp" clips key b0 every
     /// 100 ms at x = t / 100, so b0's x tells which time a player shows.
     /// </summary>
@@ -64,7 +64,7 @@ namespace Tests
         static void Near(Vector3 expected, Vector3 actual) { Near(Matrix.CreateTranslation(expected), Matrix.CreateTranslation(actual)); }
 
         [Fact]
-        public void R1_ReadersBuildSkinningDataFromTheModelAsset()
+        public void ReadersBuildSkinningDataFromTheModelAsset()
         {
             SkinningData s = (SkinningData)Chain().Tag;
             Assert.Equal(new[] { "take", "move", "bones" }, new[] { s.AnimationIndex[0], s.AnimationIndex[1], s.AnimationIndex[2] });
@@ -85,7 +85,7 @@ namespace Tests
         // Also fails on GetNowFrame dividing milliseconds by FPS, and on per-bone clips indexing the
         // flat keyframe list by bone.
         [Fact]
-        public void R2_PlaysClipsStartedByNameIndexOrClipAndLoops()
+        public void PlaysClipsStartedByNameIndexOrClipAndLoops()
         {
             Model model = Chain();
             AnimationPlayer p = new AnimationPlayer(model);
@@ -117,7 +117,7 @@ namespace Tests
         // Also fails on the blend weight passing 1 and the switch coming after it (Update and
         // UpdateBoneTransform).
         [Fact]
-        public void R3_ChangeClipBlendsOverFblendSteps()
+        public void ChangeClipBlendsOverFblendSteps()
         {
             Model model = Chain();
             foreach (bool boneTransform in new[] { false, true })
@@ -155,7 +155,7 @@ namespace Tests
             }
         }
 
-        // Issue 12: a change toward a per-bone clip blends toward that clip's bones, not the bind pose
+        // A change toward a per-bone clip blends toward that clip's bones, not the bind pose
         [Fact]
         public void ChangeClipBlendsTowardAPerBoneClip()
         {
@@ -177,7 +177,7 @@ namespace Tests
         // Also fails on the window's start not being taken over on a change, and on the literal 60
         // in place of FPS (Update and UpdateBoneTransform).
         [Fact]
-        public void R4_AnimationSetWindowsStartChangeAndLoopAtFps120()
+        public void AnimationSetWindowsStartChangeAndLoopAtFps120()
         {
             Model model = Chain();
             foreach (bool boneTransform in new[] { false, true })
@@ -202,7 +202,7 @@ namespace Tests
         // Also fails on ResetBoneMatrixP keeping the queue, and on UpdateSkinTransform setting every
         // bone without a manipulator to identity.
         [Fact]
-        public void R5_BoneMatricesTheirResetsAndUpdateSkinTransform()
+        public void BoneMatricesTheirResetsAndUpdateSkinTransform()
         {
             AnimationPlayer p = new AnimationPlayer(Chain());
             p.StartClip("take");
@@ -241,7 +241,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R6_ShaderPalettesDualQuaternionsMeshPalettesAndSkinTextures()
+        public void ShaderPalettesDualQuaternionsMeshPalettesAndSkinTextures()
         {
             Model model = Chain("1 0 16 tag Dictionary<string,object> 1 MeshBoneName string[] 2 b2 b1 parts 1 colors 1 1 1 0 0 0 0 0 0 "
                 + "elements 2 0 Vector3 Position 0 12 Byte4 BlendIndices 0 vertices 3 0 0 0 2 1 0 0 0 10 0 1 0 0 0 0 20 0 2 2 0 0 indices 3 0 1 2",

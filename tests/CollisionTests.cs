@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Bone collision (R7), model collision (R8) and terrain cells (R9).</summary>
+    /// <summary>Bone collision, model collision and terrain cells.</summary>
     public class CollisionTests
     {
         static readonly Color Red = new Color(new Vector3(1, 0, 0)), Green = new Color(new Vector3(0, 1, 0));
@@ -84,7 +84,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R7_BoneVolumesHitWhereTheyMeet()
+        public void BoneVolumesHitWhereTheyMeet()
         {
             AnimationPlayer player = Player(Matrix.Identity);
             Assert.Null(player.GetBoneInfo(0).obb);
@@ -134,7 +134,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R8_SegmentAgainstTwoMeshModel()
+        public void SegmentAgainstTwoMeshModel()
         {
             CollisionModel cm = TwoMeshes();
             Vector3 pos, normal;
@@ -156,7 +156,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R9_TerrainCells()
+        public void TerrainCells()
         {
             CollisionModel cm = Model(Mesh(Part("1 0 0", Pyramid)));
             QuadTree quad = new QuadTree(cm, 2);
@@ -172,7 +172,7 @@ namespace Tests
             Assert.Equal(1, cell);
             Assert.Equal(1, cm.CheckCellIndex(quad, pos));
             Box(new Vector3(0, 0, -10), new Vector3(10, 4, 0), CollisionHelper.GetCellsBox(quad, new BoundingBox(new Vector3(1, 0, -6), new Vector3(3, 1, -4))));
-            // issue 18: a box reaching past the tree's corner counts in the corner cell
+            // a box reaching past the tree's corner counts in the corner cell
             BoundingBox past = new BoundingBox(new Vector3(8, 0, -12), new Vector3(12, 1, -8));
             Box(new Vector3(0, 0, -10), new Vector3(10, 4, 0), CollisionHelper.GetCellsBox(quad, past));
             Box(new Vector3(0, 0, -10), new Vector3(10, 4, 0), cm.GetCellsBox(quad, past));
@@ -189,14 +189,14 @@ namespace Tests
             Box(new Vector3(-10, 0, 0), new Vector3(0, 2, 10), CollisionHelper.GetCellsBox(oct, new BoundingBox(new Vector3(-3, 0.5f, 4), new Vector3(-1, 1.5f, 6))));
         }
 
-        // Issue 5: the all-bones sphere test skips bones without a volume
+        // The all-bones sphere test skips bones without a volume
         [Fact]
         public void SphereOverAllBonesSkipsBonesWithoutVolume()
         {
             Assert.False(Player(Matrix.CreateTranslation(new Vector3(100, 0, 0))).CheckCollision(new BoundingSphere(Vector3.Zero, 1)));
         }
 
-        // Issue 6: a hit in mesh 0 survives mesh 1, whose box the sphere also meets
+        // A hit in mesh 0 survives mesh 1, whose box the sphere also meets
         [Fact]
         public void LaterMeshKeepsTheHit()
         {
@@ -215,7 +215,7 @@ namespace Tests
             Assert.Equal(Red, mat.Diffuse);
         }
 
-        // Issue 6: the nearest hit inside the segment is found
+        // The nearest hit inside the segment is found
         [Fact]
         public void NearestHitInsideTheSegment()
         {
@@ -240,7 +240,7 @@ namespace Tests
             Near(Vector3.Up, pos);
         }
 
-        // Issue 6: the model's sphere covers the middle mesh too
+        // The model's sphere covers the middle mesh too
         [Fact]
         public void ModelSphereCoversEveryMesh()
         {
@@ -251,8 +251,8 @@ namespace Tests
                 new Vector3(10.25f, 5, 0.25f), new Vector3(10.25f, -5, 0.25f), out pos, out normal));
         }
 
-        // Issue 13: the model's sphere is placed by the bone transforms, as its triangles are;
-        // issue 18: its sphere holds the mesh alone, not (1, 1, 1)
+        // The model's sphere is placed by the bone transforms, as its triangles are, and holds the
+        // mesh alone, not (1, 1, 1)
         [Fact]
         public void MeshUnderAMovedBoneIsHit()
         {
@@ -270,7 +270,7 @@ namespace Tests
             Assert.True(cm.bs.Radius < 15);
         }
 
-        // Issue 6 (index Count) and above the top (the top layer, not cell 0)
+        // A cell index of Count is no cell, and a point above the top lies in the top layer, not cell 0
         [Fact]
         public void OctCellIndexStaysInTheTree()
         {
@@ -288,7 +288,7 @@ namespace Tests
             Assert.Equal(3, CollisionHelper.CheckCellIndex(oct, new Vector3(2, 10, -5)));
         }
 
-        // Issue 6 (StreamOffset) and the mesh's OBB, built from its parts' vertices only
+        // Each part reads from its StreamOffset, and the mesh's OBB is built from its parts' vertices only
         [Fact]
         public void EachPartReadsItsOwnVertices()
         {
@@ -301,7 +301,7 @@ namespace Tests
             Assert.False(cm.obb[0].Intersects(Cube(0, 1)));
         }
 
-        // Issue 6: CheckPointCol is the XZ rectangle from topl, to topr in X and to bottoml in Z
+        // CheckPointCol is the XZ rectangle from topl, to topr in X and to bottoml in Z
         [Fact]
         public void CheckPointColTestsTheRectangle()
         {

@@ -79,7 +79,7 @@ namespace Tests
             Assert.Equal(1381, player.Updates); // 1200 updates of the round, 180 of the score, then Exit
         }
 
-        // Issue 19: a lunge at the target while the score is shown adds no point
+        // A lunge at the target while the score is shown adds no point
         [Fact]
         public void NoPointAfterTheRound()
         {

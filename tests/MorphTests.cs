@@ -34,7 +34,7 @@ namespace Tests
             return data;
         }
 
-        // Issue 8: every part of every mesh reaches the target's positions and normals, and the
+        // Every part of every mesh reaches the target's positions and normals, and the
         // weight stops at 1 (a step of 0.3 does not overshoot to 1.2).
         [Fact]
         public void PlayMorphEndsOnTheTarget()

@@ -8,7 +8,7 @@ namespace Tests
 {
     public class PostScreenTests
     {
-        // R12: each Draw binds the full-screen quad and runs the effect's passes; the render target
+        // Each Draw binds the full-screen quad and runs the effect's passes; the render target
         // overloads switch the target and return the texture drawn into; ComputeWeight.
         [Fact]
         public void DrawBindsTheQuadAndSwitchesTheRenderTarget()

@@ -13,7 +13,7 @@ namespace Tests
 {
     public class ScreenTests
     {
-        // Issue 9: once its content has loaded, RenderScreen hands the device a quad over -1..1 whose
+        // Once its content has loaded, RenderScreen hands the device a quad over -1..1 whose
         // texture coordinates fit its corners, as two clockwise triangles (kept by counter-clockwise
         // culling) that cover it; DrawScreen draws the texture tinted over the whole back buffer.
         [Fact]
@@ -84,7 +84,7 @@ namespace Tests
             }
         }
 
-        // Issue 9: each release saves the frame last drawn as the next numbered .bmp, in a
+        // Each release saves the frame last drawn as the next numbered .bmp, in a
         // ScreenShot folder made when missing.
         [Fact]
         public void ReleasingPrintScreenSavesTheFrame()

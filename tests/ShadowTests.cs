@@ -29,7 +29,7 @@ namespace Tests
             Assert.Equal(1, clip.Max(c => c.Z), 3);
         }
 
-        // R10; issue 7: the fit came before the warp, and the fit's Z row mixed 0..1 and -1..1.
+        // The fit comes after the warp, and the fit's Z row maps to 0..1 alone.
         [Fact]
         public void LispMatrixPutsTheGatheredViewVolumeInTheClipVolume()
         {
@@ -42,11 +42,11 @@ namespace Tests
             Fills(corners.Select(c => Clip(c, lh * lisp.CreatProLH(Fov, 4f / 3, 1, 100))).ToArray());
 
             Vector3 viewDir = Vector3.Normalize(-Eye);
-            foreach (bool issueCase in new[] { true, false })
+            foreach (bool fixedView in new[] { true, false })
             {
                 lisp.CalcPointsOfViewBolume(Eye, Vector3.Zero, Vector3.Up, Fov, 4f / 3, 1, 100);
                 lisp.SetLiSPSMParam(Eye, viewDir, Vector3.Normalize(new Vector3(0.3f, -1, 0.2f)));
-                if (issueCase) { lisp.offset = 1; lisp.useNewVector = false; }
+                if (fixedView) { lisp.offset = 1; lisp.useNewVector = false; }
                 Matrix m = lisp.CalcLispMatrix();
                 Fills(corners.Select(c => Clip(c, m)).ToArray());
                 Assert.Empty(lisp.vecList);
@@ -56,7 +56,7 @@ namespace Tests
 
         const string Mesh = "0 16 tag null parts 1 colors 1 1 1 0 0 0 0 0 0 elements 1 0 Vector3 Position 0 vertices 3 ";
 
-        // R10: only what lies in the frustum is gathered, as the corners of its bounds.
+        // Only what lies in the frustum is gathered, as the corners of its bounds.
         [Fact]
         public void CheckIntersectGathersWhatTheFrustumSees()
         {
@@ -94,7 +94,7 @@ namespace Tests
             Assert.Equal(1, game.GraphicsDevice.Viewport.MaxDepth);
         }
 
-        // R11: the splits run from near to just past the bounds; one light matrix and one viewport each.
+        // The splits run from near to just past the bounds; one light matrix and one viewport each.
         [Fact]
         public void PssmGivesOneLightMatrixAndViewportPerSplit()
         {
@@ -127,7 +127,7 @@ namespace Tests
             Assert.Equal(far, near, 2);
         }
 
-        // Issue 14: a split count of 0 is raised to 1 before the split distances are made.
+        // A split count of 0 is raised to 1 before the split distances are made.
         [Fact]
         public void PssmTakesASplitCountOfZeroAsOne()
         {
