@@ -14,17 +14,16 @@ namespace RalveRio
         protected override SkinningData Read(ContentReader input, SkinningData existingInstance)
         {
             IDictionary<string, AnimationClip> aniClip = input.ReadObject<IDictionary<string, AnimationClip>>();
-            IList<Matrix> matList = input.ReadObject<IList<Matrix>>();
-            IList<Matrix> bindPoseList = input.ReadObject<IList<Matrix>>();
+            IList<Matrix> bindPose = input.ReadObject<IList<Matrix>>();
+            IList<Matrix> inverseBindPose = input.ReadObject<IList<Matrix>>();
 
             IList<int> heirList = input.ReadObject<IList<int>>();
             IDictionary<string, int> boneDic = input.ReadObject<IDictionary<string, int>>();
             IDictionary<int, string> boneDicN = input.ReadObject<IDictionary<int, string>>();
-            // Reads a second int-to-name map as a concrete Dictionary, which is passed first among
-            // the bone maps to the constructor.
-            Dictionary<int, string> boneDicN2 = input.ReadObject<Dictionary<int, string>>();
+            // The clip names by clip number, read last but passed before the bone maps.
+            Dictionary<int, string> animationIndex = input.ReadObject<Dictionary<int, string>>();
 
-            return new SkinningData(aniClip, matList, bindPoseList, heirList, boneDicN2, boneDic, boneDicN);
+            return new SkinningData(aniClip, bindPose, inverseBindPose, heirList, animationIndex, boneDic, boneDicN);
 
         }
     }
