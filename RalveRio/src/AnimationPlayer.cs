@@ -161,9 +161,9 @@ namespace RalveRio
 
                 foreach (ModelMeshPart part in mesh.MeshParts)
                 {
-                    List<Vector3> GetPositions = new List<Vector3>();
-                    List<Vector4> GetBoneWeights = new List<Vector4>();
-                    List<Vector4> GetBoneIndices = new List<Vector4>();
+                    List<Vector3> positions = new List<Vector3>();
+                    List<Vector4> boneWeights = new List<Vector4>();
+                    List<Vector4> boneIndices = new List<Vector4>();
                     foreach (VertexElement ve in part.VertexDeclaration.GetVertexElements())
                     {
                         if (ve.VertexElementUsage == VertexElementUsage.Position && ve.VertexElementFormat == VertexElementFormat.Vector3 && ve.UsageIndex == 0)
@@ -179,7 +179,7 @@ namespace RalveRio
                                 temp.X = BitConverter.ToSingle(bytes, vertexStart);
                                 temp.Y = BitConverter.ToSingle(bytes, vertexStart + 4);
                                 temp.Z = BitConverter.ToSingle(bytes, vertexStart + 8);
-                                GetPositions.Add(temp);
+                                positions.Add(temp);
                                 vertexStart += part.VertexStride;
                             }
                         }
@@ -194,7 +194,7 @@ namespace RalveRio
                                 temp.Y = BitConverter.ToSingle(bytes, vertexStart + 4);
                                 temp.Z = BitConverter.ToSingle(bytes, vertexStart + 8);
                                 temp.W = BitConverter.ToSingle(bytes, vertexStart + 12);
-                                GetBoneWeights.Add(temp);
+                                boneWeights.Add(temp);
 
                                 vertexStart += part.VertexStride;
                             }
@@ -205,11 +205,10 @@ namespace RalveRio
                             int dataLength = vertexStart + part.NumVertices * part.VertexStride;
                             while (vertexStart < dataLength)
                             {
-                                Vector4 temp = new Vector4();
                                 Byte4 packedvalue = new Byte4();
                                 packedvalue.PackedValue = BitConverter.ToUInt32(bytes, vertexStart);
-                                temp = packedvalue.ToVector4();
-                                GetBoneIndices.Add(temp);
+                                Vector4 temp = packedvalue.ToVector4();
+                                boneIndices.Add(temp);
 
                                 vertexStart += part.VertexStride;
                             }
@@ -219,26 +218,26 @@ namespace RalveRio
                     // Positions, weights and indices are matched by vertex number. Each part must
                     // supply Position as Vector3, BlendWeight as Vector4 and BlendIndices as Byte4
                     // at usage index 0, otherwise the lists differ in length.
-                    for (int j = 0; j < GetBoneWeights.Count; j++)
+                    for (int j = 0; j < boneWeights.Count; j++)
                     {
                         // A vertex joins every bone whose weight reaches the threshold, which is
                         // inclusive, so one vertex can belong to several bones. A threshold of 0
                         // also adds the bones in unused weight slots.
-                        if (GetBoneWeights[j].W >= weight)
+                        if (boneWeights[j].W >= weight)
                         {
-                            boneinfo[((int)GetBoneIndices[j].W)].vertexList.Add(GetPositions[j]);
+                            boneinfo[((int)boneIndices[j].W)].vertexList.Add(positions[j]);
                         }
-                        if (GetBoneWeights[j].X >= weight)
+                        if (boneWeights[j].X >= weight)
                         {
-                            boneinfo[((int)GetBoneIndices[j].X)].vertexList.Add(GetPositions[j]);
+                            boneinfo[((int)boneIndices[j].X)].vertexList.Add(positions[j]);
                         }
-                        if(GetBoneWeights[j].Y >= weight)
+                        if(boneWeights[j].Y >= weight)
                         {
-                            boneinfo[((int)GetBoneIndices[j].Y)].vertexList.Add(GetPositions[j]);
+                            boneinfo[((int)boneIndices[j].Y)].vertexList.Add(positions[j]);
                         }
-                        if (GetBoneWeights[j].Z >= weight)
+                        if (boneWeights[j].Z >= weight)
                         {
-                            boneinfo[((int)GetBoneIndices[j].Z)].vertexList.Add(GetPositions[j]);
+                            boneinfo[((int)boneIndices[j].Z)].vertexList.Add(positions[j]);
 
                         }
                     }
@@ -280,12 +279,10 @@ namespace RalveRio
                             int dataLength = vertexStart + part.NumVertices * part.VertexStride;
                             while (vertexStart < dataLength)
                             {
-                                Vector4 temp = new Vector4();
                                 Byte4 packedvalue = new Byte4();
                                 packedvalue.PackedValue = BitConverter.ToUInt32(bytes, vertexStart);
-                                temp = packedvalue.ToVector4();
+                                Vector4 temp = packedvalue.ToVector4();
                                 Vector4 curtemp=new Vector4();
-                                Byte4 curpackedvalue=new Byte4();
 
                                 Dictionary<int, int> bones=GetMeshBoneIndex(mesh);
                                 // A component whose skeleton index is not in the mesh map stays 0
@@ -309,9 +306,9 @@ namespace RalveRio
                                         curtemp.Z = bones[(index)];
                                     }
                                 }
-                                curpackedvalue = new Byte4(curtemp);
+                                Byte4 curpackedvalue = new Byte4(curtemp);
                                 // The four remapped indices are written back at the same offset as
-                                // Byte4 values. 297 then uploads the whole buffer.
+                                // Byte4 values. SetData below then uploads the whole buffer.
                                 Array.Copy(BitConverter.GetBytes(curpackedvalue.PackedValue), 0, bytes, vertexStart, 4);
 
                                 vertexStart += part.VertexStride;
@@ -359,15 +356,11 @@ namespace RalveRio
         }
         public bool CheckCollision(int index, BoundingSphere bs)
         {
-            bool flg=false;
-            flg = boneinfo[index].boneSph.Intersects(bs);
-            return flg;
+            return boneinfo[index].boneSph.Intersects(bs);
         }
         public bool CheckCollision(string bonename, BoundingSphere bs)
         {
-            bool flg = false;
-            flg = boneinfo[skinningDataValue.BoneMap[bonename]].boneSph.Intersects(bs);
-            return flg;
+            return boneinfo[skinningDataValue.BoneMap[bonename]].boneSph.Intersects(bs);
         }
         public bool CheckCollision(BoundingSphere bs)
         {
@@ -479,7 +472,7 @@ namespace RalveRio
                 // For example, startTime 30 at FPS 60 gives 500 ms.
                 startTime = TimeSpan.FromMilliseconds(AnimationSet.startTime / FPS * 1000f);
                 endTime = TimeSpan.FromMilliseconds(AnimationSet.endTime / FPS * 1000f);
-                currentTimeValue = startTime; ;
+                currentTimeValue = startTime;
 
                 isFBX = true;
 
@@ -557,7 +550,7 @@ namespace RalveRio
         {
             // Sets are compared by reference, so an equal but separate instance still counts as a
             // change.
-            if ((object)animationSet != (object)AnimationSet)
+            if (animationSet != AnimationSet)
             {
                 if (!MotionChange)
                 {
@@ -1092,10 +1085,10 @@ namespace RalveRio
                             m = manipulator.Transform;
                         }
                     }
-                    Vector3 pos;
+                    Vector3 scale;
                     Quaternion rot;
-                    Vector3 scal;
-                    m.Decompose(out pos, out rot,out scal);
+                    Vector3 translation;
+                    m.Decompose(out scale, out rot, out translation);
                     // The manipulator's scale and translation are discarded, and the rotation
                     // replaces the bone's own rotation.
                     boneTransforms[index] = Matrix.CreateFromQuaternion(rot) * Matrix.CreateTranslation(boneTransforms[index].Translation);
@@ -1155,8 +1148,7 @@ namespace RalveRio
         {
             // numFlame is in milliseconds and the result is truncated. For example, 500 with an
             // FPS of 60 gives 30.
-            int flame =(int)((numFlame * FPS / 1000f));
-            return flame;
+            return (int)(numFlame * FPS / 1000f);
         }
         /// <summary>
         /// mesh.Tag must be a dictionary holding a string array under MeshBoneName, otherwise this
@@ -1202,13 +1194,11 @@ namespace RalveRio
         }
         public Vector4[] GetMeshSkinTransformsVector4(ModelMesh mesh)
         {
-            Vector4[] boneMatrix = GetSkinTransformVector4FromMatrix(GetMeshSkinTransforms(mesh));
-            return boneMatrix;
+            return GetSkinTransformVector4FromMatrix(GetMeshSkinTransforms(mesh));
         }
         public Quaternion[] GetMeshSkinTransformsQuaternion(ModelMesh mesh)
         {
-            Quaternion[] boneMatrix = GetSkinTransformQuaternionFromMatrix(GetMeshSkinTransforms(mesh));
-            return boneMatrix;
+            return GetSkinTransformQuaternionFromMatrix(GetMeshSkinTransforms(mesh));
         }
         public Matrix[] GetSkinTransforms()
         {
@@ -1456,10 +1446,10 @@ namespace RalveRio
         }
         public void DiposeMatrix(Matrix matrix, out Quaternion rotation, out Vector4 translation)
         {
-            Vector3 v;
             Vector3 scale;
-            matrix.Decompose(out v, out rotation, out scale);
-            translation = new Vector4(scale, 1.0f);
+            Vector3 position;
+            matrix.Decompose(out scale, out rotation, out position);
+            translation = new Vector4(position, 1.0f);
         }
 
 
