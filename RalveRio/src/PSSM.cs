@@ -124,57 +124,57 @@ namespace RalveRio
             // same width-to-height ratio.
             light.projection = Matrix.CreatePerspectiveFieldOfView(light.fov, camera.aspectRatio, light.near, light.farMax);
 
-            // vMinX and vMinY start low and keep the largest projected X and Y. vMaxX and vMaxY
-            // start high and keep the smallest, so the names read opposite to what they hold.
-            float vMinX = float.MinValue;
-            float vMaxX = float.MaxValue;
-            float vMinY = float.MinValue;
-            float vMaxY = float.MaxValue;
-            float vMinZ = 0;
+            // vMaxX and vMaxY start low and keep the largest projected X and Y; vMinX and vMinY
+            // start high and keep the smallest.
+            float vMaxX = float.MinValue;
+            float vMinX = float.MaxValue;
+            float vMaxY = float.MinValue;
+            float vMinY = float.MaxValue;
+            float vMaxZ = 0;
 
             Matrix vprojection = light.view * light.projection;
 
             for (int i = 0; i < 8; i++)
             {
-                // Only X and Y get the perspective divide. Z stays undivided, so vMinZ ends up as
+                // Only X and Y get the perspective divide. Z stays undivided, so vMaxZ ends up as
                 // the largest raw projected depth, and never less than 0.
                 Vector4 temp = Vector4.Transform(frustumCorners[i], vprojection);
                 temp.X /= temp.W;
                 temp.Y /= temp.W;
 
-                if (temp.X > vMinX)
+                if (temp.X > vMaxX)
                 {
-                    vMinX = temp.X;
+                    vMaxX = temp.X;
                 }
-                if (temp.Y > vMinY)
-                {
-                    vMinY = temp.Y;
-                }
-
-                if (temp.Y < vMaxY)
+                if (temp.Y > vMaxY)
                 {
                     vMaxY = temp.Y;
                 }
 
-                if (temp.X < vMaxX)
+                if (temp.Y < vMinY)
                 {
-                    vMaxX = temp.X;
+                    vMinY = temp.Y;
                 }
-                if (temp.Z > vMinZ)
+
+                if (temp.X < vMinX)
                 {
-                    vMinZ = temp.Z;
+                    vMinX = temp.X;
+                }
+                if (temp.Z > vMaxZ)
+                {
+                    vMaxZ = temp.Z;
                 }
             }
             // Clamped to the light's normalized range, so the crop can only zoom into the light
             // frustum and never widen it.
-            vMinX = MathHelper.Clamp(vMinX, -1.0f, 1.0f);
-            vMinY = MathHelper.Clamp(vMinY, -1.0f, 1.0f);
             vMaxX = MathHelper.Clamp(vMaxX, -1.0f, 1.0f);
             vMaxY = MathHelper.Clamp(vMaxY, -1.0f, 1.0f);
+            vMinX = MathHelper.Clamp(vMinX, -1.0f, 1.0f);
+            vMinY = MathHelper.Clamp(vMinY, -1.0f, 1.0f);
 
             // The light's far plane is the deepest slice corner plus the light's near distance,
             // plus a fixed margin of 1.25.
-            light.far = vMinZ + light.near + 1.25f;
+            light.far = vMaxZ + light.near + 1.25f;
 
 
             light.view = Matrix.CreateLookAt(light.position, light.target, light.upVector);
@@ -182,8 +182,8 @@ namespace RalveRio
 
             // Maps the slice's X/Y range onto -1..1. For a range of 0..0.5 the scale is 2/0.5 = 4
             // and the offset is -0.5*0.5*4 = -1, so 0 maps to -1 and 0.5 maps to 1.
-            float fScaleX = 2.0f / (vMinX - vMaxX);
-            float fScaleY = 2.0f / (vMinY - vMaxY);
+            float fScaleX = 2.0f / (vMaxX - vMinX);
+            float fScaleY = 2.0f / (vMaxY - vMinY);
 
             float fOffsetX = -0.5f * (vMinX + vMaxX) * fScaleX;
             float fOffsetY = -0.5f * (vMinY + vMaxY) * fScaleY;
@@ -211,10 +211,10 @@ namespace RalveRio
             Vector3 vCameraDir = camera.target - camera.position;
             vCameraDir = Vector3.Normalize(vCameraDir);
 
-            Vector3 vUpVector = Vector3.Cross(camera.upVector, vCameraDir);
-            vUpVector = Vector3.Normalize(vUpVector);
+            Vector3 vRightVector = Vector3.Cross(camera.upVector, vCameraDir);
+            vRightVector = Vector3.Normalize(vRightVector);
 
-            Vector3 vRightVector = Vector3.Cross(vCameraDir, vUpVector);
+            Vector3 vUpVector = Vector3.Cross(vCameraDir, vRightVector);
 
             float vFOVHeightN = (float)Math.Tan(camera.fov * 0.5f) * near;
             float vFOVWidthN = vFOVHeightN * camera.aspectRatio;
@@ -225,21 +225,21 @@ namespace RalveRio
             Vector3 vCenterN = camera.position + vCameraDir * near;
             Vector3 vCenterF = camera.position + vCameraDir * far;
 
-            Vector3 vUpVectorWidthN = vUpVector * vFOVWidthN;
-            Vector3 vUpVectorWidthF = vUpVector * vFOVWidthF;
+            Vector3 vRightVectorWidthN = vRightVector * vFOVWidthN;
+            Vector3 vRightVectorWidthF = vRightVector * vFOVWidthF;
 
-            Vector3 vRightVectorHeightN = vRightVector * vFOVHeightN;
-            Vector3 vRightVectorHeightF = vRightVector * vFOVHeightF;
+            Vector3 vUpVectorHeightN = vUpVector * vFOVHeightN;
+            Vector3 vUpVectorHeightF = vUpVector * vFOVHeightF;
 
-            frustumCorners[0] = vCenterN - vUpVectorWidthN - vRightVectorHeightN;
-            frustumCorners[1] = vCenterN - vUpVectorWidthN + vRightVectorHeightN;
-            frustumCorners[2] = vCenterN + vUpVectorWidthN + vRightVectorHeightN;
-            frustumCorners[3] = vCenterN + vUpVectorWidthN - vRightVectorHeightN;
+            frustumCorners[0] = vCenterN - vRightVectorWidthN - vUpVectorHeightN;
+            frustumCorners[1] = vCenterN - vRightVectorWidthN + vUpVectorHeightN;
+            frustumCorners[2] = vCenterN + vRightVectorWidthN + vUpVectorHeightN;
+            frustumCorners[3] = vCenterN + vRightVectorWidthN - vUpVectorHeightN;
 
-            frustumCorners[4] = vCenterF - vUpVectorWidthF - vRightVectorHeightF;
-            frustumCorners[5] = vCenterF - vUpVectorWidthF + vRightVectorHeightF;
-            frustumCorners[6] = vCenterF + vUpVectorWidthF + vRightVectorHeightF;
-            frustumCorners[7] = vCenterF + vUpVectorWidthF - vRightVectorHeightF;
+            frustumCorners[4] = vCenterF - vRightVectorWidthF - vUpVectorHeightF;
+            frustumCorners[5] = vCenterF - vRightVectorWidthF + vUpVectorHeightF;
+            frustumCorners[6] = vCenterF + vRightVectorWidthF + vUpVectorHeightF;
+            frustumCorners[7] = vCenterF + vRightVectorWidthF - vUpVectorHeightF;
 
             pointCenter.X = 0f;
             pointCenter.Y = 0f;
@@ -263,7 +263,7 @@ namespace RalveRio
         {
             // Each boundary blends a logarithmic and a uniform distance. For near 1, far 100, two
             // splits and lambda 0.5, the middle boundary is 0.5*10 + 0.5*50.5 = 30.25.
-            splitCountDiv = (1.0f / (float)splitCount);
+            splitCountDiv = 1.0f / splitCount;
             splitDistances = new float[splitCount + 1];
 
             splitSchemeLambda = MathHelper.Clamp(splitSchemeLambda, 0, 1);
@@ -271,7 +271,7 @@ namespace RalveRio
 
             for (int i = 0; i < splitCount; i++)
             {
-                float f = ((float)(i) * splitCountDiv);
+                float f = i * splitCountDiv;
                 float fLogarithmic = (float)(camera.near * System.Math.Pow(ratio, f));
                 float fUniformly = camera.near + (camera.far - camera.near) * f;
 
@@ -380,8 +380,8 @@ namespace RalveRio
 
                 Viewport v = graphicsDevice.Viewport;
 
-                v.MinDepth = (float)i * splitCountDiv;
-                v.MaxDepth = (float)(i + 1) * splitCountDiv;
+                v.MinDepth = i * splitCountDiv;
+                v.MaxDepth = (i + 1) * splitCountDiv;
 
                 // Changes the device's viewport as a side effect. After the loop, the last split's
                 // depth range stays set on the device.
