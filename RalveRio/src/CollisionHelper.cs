@@ -137,9 +137,7 @@ namespace RalveRio
             int Cntx = (int)((col_pos.X - octTree.OctBox.Min.X) / octTree.uX);
             int Cnty = (int)((col_pos.Y - octTree.OctBox.Min.Y) / octTree.uY);
             int Cntz = (int)((col_pos.Z - octTree.OctBox.Min.Z) / octTree.uZ);
-            // Despite the name, this three-argument overload interleaves x, y and z into an octree
-            // index.
-            cellIndex = Get2DMortonNumber(Cntx, Cnty, Cntz);
+            cellIndex = Get3DMortonNumber(Cntx, Cnty, Cntz);
 
             // The index range check guards the list lookup when the position lies on a face or the
             // Morton value overflows the cell count.
@@ -175,7 +173,7 @@ namespace RalveRio
             int Cntx = (int)((col_pos.X - octTree.OctBox.Min.X) / octTree.uX);
             int Cnty = (int)((unitY - octTree.OctBox.Min.Y) / octTree.uY);
             int Cntz = (int)((col_pos.Z - octTree.OctBox.Min.Z) / octTree.uZ);
-            cellIndex = Get2DMortonNumber(Cntx, Cnty, Cntz);
+            cellIndex = Get3DMortonNumber(Cntx, Cnty, Cntz);
 
             if (octTree.OctBox.Min.X <= col_pos.X && octTree.OctBox.Max.X >= col_pos.X && octTree.OctBox.Min.Z <= col_pos.Z && octTree.OctBox.Max.Z >= col_pos.Z && octTree.OctBox.Min.Y <= col_pos.Y && octTree.OctBox.Max.Y >= col_pos.Y && cellIndex >= 0 && cellIndex < octTree.ChildrenNode.Count)
             {
@@ -188,11 +186,9 @@ namespace RalveRio
         //指定された座標が最小でどのQuadTreeのセルに属しているかを返す
         public static int CheckCellIndex(QuadTree quadTree, Vector3 Pos)
         {
-            int cellIndex = -1;
             int Cntx = (int)((Pos.X - quadTree.QuadBox.Min.X) / quadTree.uX);
             int Cntz = (int)((Pos.Z - quadTree.QuadBox.Min.Z) / quadTree.uZ);
-            cellIndex = Get2DMortonNumber(Cntx, Cntz);
-            return cellIndex;
+            return Get2DMortonNumber(Cntx, Cntz);
         }
 
         //指定された座標が最小でどのOctTreeのセルに属しているかを返す
@@ -213,7 +209,7 @@ namespace RalveRio
             int Cntx = (int)((Pos.X - octTree.OctBox.Min.X) / octTree.uX);
             int Cnty = (int)((unitY - octTree.OctBox.Min.Y) / octTree.uY);
             int Cntz = (int)((Pos.Z - octTree.OctBox.Min.Z) / octTree.uZ);
-            cellIndex = Get2DMortonNumber(Cntx, Cnty, Cntz);
+            cellIndex = Get3DMortonNumber(Cntx, Cnty, Cntz);
             if (cellIndex < octTree.ChildrenNode.Count)
             {
                 return cellIndex;
@@ -302,7 +298,7 @@ namespace RalveRio
                 int Cntx = (int)((point[i].X - octTree.OctBox.Min.X) / octTree.uX);
                 int Cnty = (int)((point[i].Y - octTree.OctBox.Min.Y) / octTree.uY);
                 int Cntz = (int)((point[i].Z - octTree.OctBox.Min.Z) / octTree.uZ);
-                cellIndex[i] = Get2DMortonNumber(Cntx, Cnty, Cntz);
+                cellIndex[i] = Get3DMortonNumber(Cntx, Cnty, Cntz);
 
                 // Only corners strictly inside the tree box add a cell; if none does, cell 0's box
                 // is returned instead.
@@ -323,8 +319,7 @@ namespace RalveRio
             }
             else
             {
-                BoundingBox retBB = octTree.ChildrenNode[0].bb;
-                return retBB;
+                return octTree.ChildrenNode[0].bb;
             }
             
         }
@@ -373,17 +368,15 @@ namespace RalveRio
             uint answer = BitSeparate32(x) | (BitSeparate32(y) << 1);
             // The result is truncated to 16 bits, so 2D cell coordinates above 255 wrap to a
             // smaller index.
-            UInt16 ret = (UInt16)answer;
-            return ret;
+            return (UInt16)answer;
         }
 
-        private static int Get2DMortonNumber(int x, int y, int z)
+        private static int Get3DMortonNumber(int x, int y, int z)
         {
             uint answer = BitSeparateFor3D(x) | (BitSeparateFor3D(y) << 1) | (BitSeparateFor3D(z) << 2);
             // Truncated to 16 bits as well, which keeps 3D cell coordinates under 32 per axis
             // before they wrap.
-            UInt16 ret = (UInt16)answer;
-            return ret;
+            return (UInt16)answer;
         }
 
 

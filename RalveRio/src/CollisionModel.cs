@@ -61,8 +61,6 @@ namespace RalveRio{
 
         public Triangle[] GetModelTriangle(){
 
-            Triangle[] tri;
-
             List<Triangle> tris = new List<Triangle>();
 
             for (int i = 0; i < modelMeshCol.Length; ++i) {
@@ -73,8 +71,7 @@ namespace RalveRio{
                 }
             }
 
-            tri = tris.ToArray();
-            return tri;
+            return tris.ToArray();
 
         }
 
@@ -208,8 +205,7 @@ namespace RalveRio{
             int indexY = (int)((CheckPos.Y - octTree.OctBox.Min.Y) / octTree.uY);
             int indexZ = (int)((CheckPos.Z - octTree.OctBox.Min.Z) / octTree.uZ);
 
-            // The three-argument overload interleaves x, y and z into one Morton index.
-            cellIndex = Get2DMortonNumber(indexX, indexY, indexZ);
+            cellIndex = Get3DMortonNumber(indexX, indexY, indexZ);
 
             if ((octTree.OctBox.Min.X < CheckPos.X && octTree.OctBox.Max.X > CheckPos.X) && (octTree.OctBox.Min.Z < CheckPos.Z && octTree.OctBox.Max.Z > CheckPos.Z) &&
                 (octTree.OctBox.Min.Y < CheckPos.Y && octTree.OctBox.Max.Y > CheckPos.Y) && (cellIndex >= 0 &&cellIndex < octTree.ChildrenNode.Count)) {
@@ -251,7 +247,7 @@ namespace RalveRio{
             int indexY = (int)((y - octTree.OctBox.Min.Y) / octTree.uY);
             int indexZ = (int)((CheckPos.Z - octTree.OctBox.Min.Z) / octTree.uZ);
 
-            cellIndex = Get2DMortonNumber(indexX, indexY, indexZ);
+            cellIndex = Get3DMortonNumber(indexX, indexY, indexZ);
 
             if ((octTree.OctBox.Min.X <= CheckPos.X && octTree.OctBox.Max.X >= CheckPos.X) && (octTree.OctBox.Min.Z <= CheckPos.Z && octTree.OctBox.Max.Z >= CheckPos.Z) &&
                 (octTree.OctBox.Min.Y <= CheckPos.Y && octTree.OctBox.Max.Y >= CheckPos.Y) && (cellIndex >= 0 &&cellIndex <= octTree.ChildrenNode.Count)) {
@@ -263,14 +259,10 @@ namespace RalveRio{
 
         public int CheckCellIndex(QuadTree quadTree, Vector3 Pos) {
 
-            int cellIndex = -1;
-                      
             int indexX = (int)((Pos.X - quadTree.QuadBox.Min.X) / quadTree.uX);
             int indexZ = (int)((Pos.Z - quadTree.QuadBox.Min.Z) / quadTree.uZ);
 
-            cellIndex = Get2DMortonNumber(indexX, indexZ);
-
-            return cellIndex;
+            return Get2DMortonNumber(indexX, indexZ);
         }
 
         public int CheckCellIndex(OctTree octTree, Vector3 Pos) {
@@ -292,7 +284,7 @@ namespace RalveRio{
             int indexY = (int)((y - octTree.OctBox.Min.Y) / octTree.uY);
             int indexZ = (int)((Pos.Z - octTree.OctBox.Min.Z) / octTree.uZ);
 
-            cellIndex = Get2DMortonNumber(indexX, indexY, indexZ);
+            cellIndex = Get3DMortonNumber(indexX, indexY, indexZ);
             // When the index exceeds the node count, the method falls back to cell 0 instead of
             // returning an invalid index.
             if (cellIndex < octTree.ChildrenNode.Count)
@@ -395,7 +387,7 @@ namespace RalveRio{
                 int indexY = (int)((cor[i].Y - octTree.OctBox.Min.Y) / octTree.uY);
                 int indexZ = (int)((cor[i].Z - octTree.OctBox.Min.Z) / octTree.uZ);
 
-                cellI[i] = Get2DMortonNumber(indexX, indexY, indexZ);
+                cellI[i] = Get3DMortonNumber(indexX, indexY, indexZ);
 
                 // Only corners strictly inside the octree box add their cell. This keeps
                 // ChildrenNode from being indexed with the index of an outside corner.
@@ -421,8 +413,7 @@ namespace RalveRio{
 
             // When no corner lies inside the box, the bounds of cell 0 are returned as the
             // fallback.
-            BoundingBox retB = octTree.ChildrenNode[0].bb;
-            return retB;
+            return octTree.ChildrenNode[0].bb;
         }
        
         /// <summary>
@@ -460,7 +451,7 @@ namespace RalveRio{
             return (ushort)answer;
         }
 
-        private int Get2DMortonNumber(int x, int y,int z) {
+        private int Get3DMortonNumber(int x, int y,int z) {
             // Here x goes to bit 0, y to bit 1 and z to bit 2 of each triple. For example, x = 1,
             // y = 0, z = 1 gives 0b101 = 5.
             uint answer = BitSeparateFor3D(x) | (BitSeparateFor3D(y) << 1) | BitSeparateFor3D(z) << 2;
