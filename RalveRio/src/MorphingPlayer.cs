@@ -14,7 +14,7 @@ namespace RalveRio
     /// </summary>
     public class MorphingPlayer
     {
-        float abc;//現在のウエイト値
+        float currentWeight;//現在のウエイト値
 
         MorphTarget Morph;//標準メッシュ
         MorphTarget curMorph;//切り替え後のメッシュ
@@ -34,11 +34,11 @@ namespace RalveRio
         {
             // A new target is taken only when no blend is running, so a morph passed mid-blend is
             // ignored and the weight step stays the one captured at the start.
-            if (morph != null && Morph != morph && !change && abc <= 0) 
+            if (morph != null && Morph != morph && !change && currentWeight <= 0) 
             {
                 fweight = weight;
                 change = true;
-                abc = 0f;
+                currentWeight = 0f;
                 curMorph = morph;
             }
 
@@ -49,7 +49,7 @@ namespace RalveRio
                 {
                     // The weight grows by the captured step on each call and stops at 1; with a
                     // step of 0.25 the blend passes 0.25, 0.5, 0.75 and finishes at 1.0.
-                    abc = Math.Min(abc + fweight, 1f);
+                    currentWeight = Math.Min(currentWeight + fweight, 1f);
                     int index = 0;
                     foreach (ModelMesh mesh in mmodel.Meshes)
                     {
@@ -72,8 +72,8 @@ namespace RalveRio
 
                             for (int ii = 0; ii < position.Length; ii++)
                             {
-                                position[ii] = (1 - abc) * morphingPV[ii] + abc * curPV[ii];
-                                normal[ii] = (1 - abc) * morphingNV[ii] + abc * curNV[ii];
+                                position[ii] = (1 - currentWeight) * morphingPV[ii] + currentWeight * curPV[ii];
+                                normal[ii] = (1 - currentWeight) * morphingNV[ii] + currentWeight * curNV[ii];
                             }
 
                             foreach (VertexElement vert in part.VertexDeclaration.GetVertexElements())
@@ -109,10 +109,10 @@ namespace RalveRio
                 }
             
                 // The step that reaches 1 draws the target, which becomes the new base pose.
-                if (abc >= 1)//変化終了で、再生モードへ
+                if (currentWeight >= 1)//変化終了で、再生モードへ
                 {
                     Morph = curMorph;
-                    abc = 0f;
+                    currentWeight = 0f;
                     change = false;
                 }
             }
