@@ -325,13 +325,13 @@ namespace RalveRio
         }
 
         /// <summary>
-        /// A left-handed look-at matrix where Eye is the point looked at; up must not be parallel
-        /// to the view direction.
+        /// A left-handed look-at matrix from Pos toward Tar; up must not be parallel to the view
+        /// direction.
         /// </summary>
-        Matrix CreatLH(Vector3 Pos, Vector3 Eye, Vector3 up) //視点行列の作成(左手系)
+        Matrix CreatLH(Vector3 Pos, Vector3 Tar, Vector3 up) //視点行列の作成(左手系)
         {
             Matrix matView = Matrix.Identity;
-            Vector3 w = Eye - Pos;
+            Vector3 w = Tar - Pos;
             w.Normalize();
             Vector3 u = cross(up, w);
             u.Normalize();
@@ -400,11 +400,10 @@ namespace RalveRio
                 vout.X = vin.X * mat.M11 + vin.Y * mat.M21 + vin.Z * mat.M31 + mat.M41;
                 vout.Y = vin.X * mat.M12 + vin.Y * mat.M22 + vin.Z * mat.M32 + mat.M42;
                 vout.Z = vin.X * mat.M13 + vin.Y * mat.M23 + vin.Z * mat.M33 + mat.M43;
-                double w;
-                w = vin.X * mat.M14 + vin.Y * mat.M24 + vin.Z * mat.M34 + 1.0f * mat.M44;
-                vout.X = vout.X / (float)w;
-                vout.Y = vout.Y / (float)w;
-                vout.Z = vout.Z / (float)w;
+                float w = vin.X * mat.M14 + vin.Y * mat.M24 + vin.Z * mat.M34 + mat.M44;
+                vout.X = vout.X / w;
+                vout.Y = vout.Y / w;
+                vout.Z = vout.Z / w;
 
                 ret.Add(vout);
             }

@@ -150,7 +150,7 @@ namespace RalveRio
         {
             // Cross product over direction length gives the perpendicular distance; a zero
             // direction divides by zero.
-            return (float)((direction.X * (position.Y - p.Y) - (position.X - p.X) * direction.Y) / direction.Length());
+            return (direction.X * (position.Y - p.Y) - (position.X - p.X) * direction.Y) / direction.Length();
         }
         /// <summary>
         /// Farthest point from the line; returns points[0] if all distances are zero, and throws
