@@ -23,9 +23,8 @@ namespace RalveRio
         public float CornerIndex;
 
         /// <summary>
-        /// The managed size is 4 bytes larger than the 28-byte layout in VertexElements because of
-        /// the CornerIndex field. Use the declared stride when binding, not this value, if they
-        /// must match.
+        /// The marshalled size of the fields, 28 bytes: the stride of VertexElements, where Scale,
+        /// Rotation, Depth and CornerIndex are the one Vector4.
         /// </summary>
         public static int SizeInBytes { get { return Marshal.SizeOf(typeof(ParticleVertex)); } }
 
