@@ -43,10 +43,10 @@ namespace Lagtest
         
         float runningx;
         float runningz;
-        float radius;
+        float angle;
         float aspectrasio;
         float runspeed = 15f;
-        int k1;
+        int attacktime;
         int matomovetime;
 
         bool attackingstart;
@@ -54,7 +54,7 @@ namespace Lagtest
         bool spaceup;
         bool ending;
 
-        System.Random matoposradius;
+        System.Random matoposrandom;
 
         int alltime;
         string timestring;
@@ -153,14 +153,15 @@ namespace Lagtest
                 spaceup = true;
             }
 
-            // An attack lasts 20 updates (k1 0..19) and lunges at twice the base step along the
-            // facing angle; k1 is reset to 0 at 20, so k1 == 0 means no attack is in progress.
-            if (attackingstart && k1 < 20)
+            // An attack lasts 20 updates (attacktime 0..19) and lunges at twice the base step along
+            // the facing angle; attacktime is reset to 0 at 20, so attacktime == 0 means no attack is
+            // in progress.
+            if (attackingstart && attacktime < 20)
             {
-                // Sin for x and Cos for z make radius 0 face +z, matching CreateRotationY(radius)
+                // Sin for x and Cos for z make angle 0 face +z, matching CreateRotationY(angle)
                 // applied to the model below.
-                runningx += runspeed * 2f * (float)Math.Sin(radius);
-                runningz += runspeed * 2f * (float)Math.Cos(radius);
+                runningx += runspeed * 2f * (float)Math.Sin(angle);
+                runningz += runspeed * 2f * (float)Math.Cos(angle);
                 animationname = "attack";
                 // Only one point per bounce: while the target is bouncing, matomovestart blocks
                 // further hits until it respawns. A lunge can still score only if it starts within
@@ -172,14 +173,14 @@ namespace Lagtest
                     matomovetime = 0;
                     matomovestart = true;
                 }
-                k1++;
+                attacktime++;
             }
-            if (k1 >= 20)
+            if (attacktime >= 20)
             {
                 spaceup = false;
                 attackingstart = false;
                 animationname = "stand";
-                k1 = 0;
+                attacktime = 0;
             }
 
             if (matomovestart)
@@ -195,38 +196,38 @@ namespace Lagtest
                 matomovestart = false;
                 matomovetime = 0;
                 matoanimationname = "stand";
-                matoposradius = new Random();
-                float rad = (float)matoposradius.NextDouble()*MathHelper.Pi;
+                matoposrandom = new Random();
+                float rad = (float)matoposrandom.NextDouble()*MathHelper.Pi;
                 matomodelpos = new Vector3(1000f * (float)Math.Cos(rad), 0f, 1000f * (float)Math.Sin(rad));
             }
 
             // Running is ignored during an attack so the lunge is not doubled and the attack clip
             // is not replaced.
-            if (keyboardstate.IsKeyDown(Keys.Up) && k1 == 0)
+            if (keyboardstate.IsKeyDown(Keys.Up) && attacktime == 0)
             {
-                runningx += runspeed * 2f * (float)Math.Sin(radius);
-                runningz += runspeed * 2f * (float)Math.Cos(radius);
+                runningx += runspeed * 2f * (float)Math.Sin(angle);
+                runningz += runspeed * 2f * (float)Math.Cos(angle);
                 animationname = "run";
             }
-            if (keyboardstate.IsKeyUp(Keys.Up) && k1 == 0)
+            if (keyboardstate.IsKeyUp(Keys.Up) && attacktime == 0)
             {
                 animationname = "stand";
             }
-            // Turning stays active during attacks; each update turns 5 degrees, and radius is
+            // Turning stays active during attacks; each update turns 5 degrees, and angle is
             // never wrapped, so it grows without bound.
             if (keyboardstate.IsKeyDown(Keys.Left))
             {
-                radius += MathHelper.ToRadians(5f);
+                angle += MathHelper.ToRadians(5f);
             }
             if (keyboardstate.IsKeyDown(Keys.Right))
             {
-                radius -= MathHelper.ToRadians(5f);
+                angle -= MathHelper.ToRadians(5f);
             }
 
             modelpos = new Vector3(runningx, 0f, runningz);
             // Rotation before translation so the model spins about its own origin, not about the
             // world origin.
-            modelposition = Matrix.CreateRotationY(radius) * Matrix.CreateTranslation(modelpos);
+            modelposition = Matrix.CreateRotationY(angle) * Matrix.CreateTranslation(modelpos);
             matomodelposition = Matrix.CreateTranslation(matomodelpos);
 
             animationplayer.ChangeClip(animationname, 0.15f);
