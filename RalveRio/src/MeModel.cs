@@ -61,13 +61,13 @@ namespace RalveRio
         /// <summary>
         /// メッシュパーツ内の頂点取得
         /// </summary>
-        private Vector3[] getMeshVertex(ModelMesh mesh, ModelMeshPart MeshParts, Matrix[] trans)
+        private Vector3[] getMeshVertex(ModelMesh mesh, ModelMeshPart meshPart, Matrix[] trans)
         {
             // Sized for this part's vertices only, so no zero entries join its positions.
-            VertexPosition[] vertices = new VertexPosition[MeshParts.NumVertices];
+            VertexPosition[] vertices = new VertexPosition[meshPart.NumVertices];
             // VertexPosition reads only the first 12 bytes of each vertex at the part's stride, so
             // the buffer's layout must begin with a Vector3 position.
-            mesh.VertexBuffer.GetData<VertexPosition>(MeshParts.StreamOffset + MeshParts.BaseVertex * MeshParts.VertexStride, vertices, 0, MeshParts.NumVertices, MeshParts.VertexStride);
+            mesh.VertexBuffer.GetData<VertexPosition>(meshPart.StreamOffset + meshPart.BaseVertex * meshPart.VertexStride, vertices, 0, meshPart.NumVertices, meshPart.VertexStride);
 
             Vector3[] positions = new Vector3[vertices.Length];
             for (int i = 0; i < vertices.Length; i++)
@@ -96,9 +96,9 @@ namespace RalveRio
         /// <summary>
         /// メッシュパーツ内の三角ポリゴン情報取得
         /// </summary>
-        private Triangle[] getMeshPartTriangle(ModelMesh mesh, ModelMeshPart MeshParts, Vector3[] vertexPosition, Matrix[] trans)
+        private Triangle[] getMeshPartTriangle(ModelMesh mesh, ModelMeshPart meshPart, Vector3[] vertexPosition, Matrix[] trans)
         {
-            Triangle[] triangle = new Triangle[MeshParts.PrimitiveCount];
+            Triangle[] triangle = new Triangle[meshPart.PrimitiveCount];
             for (int i = 0; i < triangle.Length; i++)
             {
                 triangle[i] = new Triangle();
@@ -113,17 +113,17 @@ namespace RalveRio
                 short[] indices = new short[mesh.IndexBuffer.SizeInBytes / sizeof(short)];
                 // The array covers the whole index buffer, and the indices are written starting at
                 // element StartIndex, so the loop below can read indices[StartIndex + i] directly.
-                mesh.IndexBuffer.GetData<short>(MeshParts.StartIndex * sizeof(short), indices, MeshParts.StartIndex, MeshParts.PrimitiveCount * 3);
+                mesh.IndexBuffer.GetData<short>(meshPart.StartIndex * sizeof(short), indices, meshPart.StartIndex, meshPart.PrimitiveCount * 3);
                 int j = 0;
 
                 //頂点データを三角に割り当てながら格納
-                for (int i = 0; i < MeshParts.PrimitiveCount * 3; i += 3)
+                for (int i = 0; i < meshPart.PrimitiveCount * 3; i += 3)
                 {
                     // Indices are used as offsets into vertexPosition without adding BaseVertex.
                     // This matches because getMeshVertex already starts its read at the part's first vertex.
-                    triangle[j].pointA = Vector3.Transform(vertexPosition[indices[MeshParts.StartIndex + i]], boneTransform);
-                    triangle[j].pointB = Vector3.Transform(vertexPosition[indices[MeshParts.StartIndex + i + 1]], boneTransform);
-                    triangle[j].pointC = Vector3.Transform(vertexPosition[indices[MeshParts.StartIndex + i + 2]], boneTransform);
+                    triangle[j].pointA = Vector3.Transform(vertexPosition[indices[meshPart.StartIndex + i]], boneTransform);
+                    triangle[j].pointB = Vector3.Transform(vertexPosition[indices[meshPart.StartIndex + i + 1]], boneTransform);
+                    triangle[j].pointC = Vector3.Transform(vertexPosition[indices[meshPart.StartIndex + i + 2]], boneTransform);
                     j++;
                 }
             }
@@ -136,11 +136,11 @@ namespace RalveRio
 
                 int j = 0;
                 //頂点データを三角に割り当てながら格納
-                for (int i = 0; i < MeshParts.PrimitiveCount * 3; i += 3)
+                for (int i = 0; i < meshPart.PrimitiveCount * 3; i += 3)
                 {
-                    triangle[j].pointA = Vector3.Transform(vertexPosition[indices[MeshParts.StartIndex + i]], boneTransform);
-                    triangle[j].pointB = Vector3.Transform(vertexPosition[indices[MeshParts.StartIndex + i + 1]], boneTransform);
-                    triangle[j].pointC = Vector3.Transform(vertexPosition[indices[MeshParts.StartIndex + i + 2]], boneTransform);
+                    triangle[j].pointA = Vector3.Transform(vertexPosition[indices[meshPart.StartIndex + i]], boneTransform);
+                    triangle[j].pointB = Vector3.Transform(vertexPosition[indices[meshPart.StartIndex + i + 1]], boneTransform);
+                    triangle[j].pointC = Vector3.Transform(vertexPosition[indices[meshPart.StartIndex + i + 2]], boneTransform);
                     j++;
                 }
             }
