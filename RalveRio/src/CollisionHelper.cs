@@ -435,7 +435,7 @@ namespace RalveRio
                     break;
             }
         }
-        private static Vector3 GetLandHeight(Vector3 Pos, Vector3 Dir, Triangle[] tmpVct, out Vector3 normal, out bool flg)
+        private static Vector3 GetLandHeight(Vector3 Pos, Vector3 Dir, Triangle[] tri, out Vector3 normal, out bool flg)
         {
             normal = Vector3.Zero;
             Vector3 vct = Vector3.Zero;
@@ -452,17 +452,17 @@ namespace RalveRio
             float tmpDist = 500000;
 
 
-            for (int i = 0; i < tmpVct.Length; i++)
+            for (int i = 0; i < tri.Length; i++)
             {
-                if (IntersectTriangle(Pos, eyeDirNo, tmpVct[i].pointA, tmpVct[i].pointB, tmpVct[i].pointC, out dist, out u, out v))
+                if (IntersectTriangle(Pos, eyeDirNo, tri[i].pointA, tri[i].pointB, tri[i].pointC, out dist, out u, out v))
                 {
                     if (dist <= eyeDist)
                     {
-                        Vector3 targetPos = tmpVct[i].pointA + (tmpVct[i].pointB - tmpVct[i].pointA) * u + (tmpVct[i].pointC - tmpVct[i].pointA) * v;
+                        Vector3 targetPos = tri[i].pointA + (tri[i].pointB - tri[i].pointA) * u + (tri[i].pointC - tri[i].pointA) * v;
                         if (Vector3.Distance(targetPos, Pos) <= tmpDist)
                         {
                             vct = targetPos;
-                            normal = Vector3.Cross(tmpVct[i].pointA - tmpVct[i].pointB, tmpVct[i].pointC - tmpVct[i].pointB);
+                            normal = Vector3.Cross(tri[i].pointA - tri[i].pointB, tri[i].pointC - tri[i].pointB);
                             normal.Normalize();
                         }
                         flg = true;
@@ -476,7 +476,7 @@ namespace RalveRio
             return vct;
         }
         //指定されたカメラの情報から、一番手前にあるトライアングルを取得する
-        private static Vector3 GetLandHeight(Vector3 Pos, Vector3 Dir, List<AdvanceTriangle> tmpVct, out Vector3 normal, out MaterialColors matcol, out bool flg)
+        private static Vector3 GetLandHeight(Vector3 Pos, Vector3 Dir, List<AdvanceTriangle> tri, out Vector3 normal, out MaterialColors matcol, out bool flg)
         {
             normal = Vector3.Zero;
             Vector3 vct = Pos;
@@ -493,20 +493,20 @@ namespace RalveRio
 
             
 
-            for (int i = 0; i < tmpVct.Count; i++)
+            for (int i = 0; i < tri.Count; i++)
             {
                 
-                if (IntersectTriangle(Pos, eyeDirNo, tmpVct[i].pointA, tmpVct[i].pointB, tmpVct[i].pointC, out dist, out u, out v))
+                if (IntersectTriangle(Pos, eyeDirNo, tri[i].pointA, tri[i].pointB, tri[i].pointC, out dist, out u, out v))
                 {
                     if (dist <= eyeDist)
                     {
-                        Vector3 targetPos = tmpVct[i].pointA + (tmpVct[i].pointB - tmpVct[i].pointA) * u + (tmpVct[i].pointC - tmpVct[i].pointA) * v;
+                        Vector3 targetPos = tri[i].pointA + (tri[i].pointB - tri[i].pointA) * u + (tri[i].pointC - tri[i].pointA) * v;
                         if (Vector3.Distance(targetPos, Pos) <= tmpDist)
                         {
                             vct = targetPos;
-                            normal = Vector3.Cross(tmpVct[i].pointA - tmpVct[i].pointB, tmpVct[i].pointC - tmpVct[i].pointB);
+                            normal = Vector3.Cross(tri[i].pointA - tri[i].pointB, tri[i].pointC - tri[i].pointB);
                             normal.Normalize();
-                            matcol = tmpVct[i].matCol;
+                            matcol = tri[i].matCol;
                             flg = true;
 
                         }

@@ -31,7 +31,7 @@ namespace RalveRio{
             model.CopyAbsoluteBoneTransformsTo(transforms);
 
             for (int i = 0; i < model.Meshes.Count; i++) {
-                List<Vector3> tmpVct = new List<Vector3>();
+                List<Vector3> points = new List<Vector3>();
               
                 modelMeshCol[i] = new ModelMeshCol(model.Meshes[i], transforms);
 
@@ -47,13 +47,13 @@ namespace RalveRio{
                     bb = BoundingBox.CreateMerged(i == 0 && j == 0 ? meshBB[0] : bb, meshBB[j]);
 
                     for (int k = 0; k < modelMeshCol[i].meshPartCol[j].vertexPosition.Length; ++k) {
-                        tmpVct.Add(modelMeshCol[i].meshPartCol[j].vertexPosition[k]);
+                        points.Add(modelMeshCol[i].meshPartCol[j].vertexPosition[k]);
 
                     }
 
                  }
 
-                obb[i] = Jacobi.CreateOBB(tmpVct);
+                obb[i] = Jacobi.CreateOBB(points);
                 
             }
 
@@ -524,7 +524,7 @@ namespace RalveRio{
         /// within the segment length r count. When nothing is hit, Vector3.Zero is returned, not
         /// Pos.
         /// </summary>
-        private Vector3 GetLandHeight(Vector3 Pos, Vector3 Dir, Triangle[] tmpVct, out Vector3 normal, out bool flg) {
+        private Vector3 GetLandHeight(Vector3 Pos, Vector3 Dir, Triangle[] tri, out Vector3 normal, out bool flg) {
 
             normal = Vector3.Zero;
             Vector3 temp = Vector3.Zero;
@@ -541,15 +541,15 @@ namespace RalveRio{
             // it.
             float ref1 = 500000F;
 
-            for (int i = 0; i < tmpVct.Length; i++) {
+            for (int i = 0; i < tri.Length; i++) {
 
-                if (IntersectTriangle(Pos, d, tmpVct[i].pointA, tmpVct[i].pointB, tmpVct[i].pointC, out t1, out u, out v)) {
+                if (IntersectTriangle(Pos, d, tri[i].pointA, tri[i].pointB, tri[i].pointC, out t1, out u, out v)) {
 
                     if (t1 <= r) {
-                        Vector3 land = tmpVct[i].pointA + (tmpVct[i].pointB - tmpVct[i].pointA) * u + (tmpVct[i].pointC - tmpVct[i].pointA) * v;
+                        Vector3 land = tri[i].pointA + (tri[i].pointB - tri[i].pointA) * u + (tri[i].pointC - tri[i].pointA) * v;
                         if (Vector3.Distance(land, Pos) <= ref1) {
                             temp = land;
-                            normal = Vector3.Cross(tmpVct[i].pointA - tmpVct[i].pointB, tmpVct[i].pointC - tmpVct[i].pointB);
+                            normal = Vector3.Cross(tri[i].pointA - tri[i].pointB, tri[i].pointC - tri[i].pointB);
                             normal.Normalize();
                         }
                         flg = true;
@@ -567,7 +567,7 @@ namespace RalveRio{
         /// Like the overload above, but it starts from Pos, so the caller gets Pos back when
         /// nothing is hit. It also carries the hit triangle's material.
         /// </summary>
-        private Vector3 GetLandHeight(Vector3 Pos, Vector3 Dir, List<AdvanceTriangle> tmpVct, out Vector3 normal,out MaterialColors matcol, out bool flg) {
+        private Vector3 GetLandHeight(Vector3 Pos, Vector3 Dir, List<AdvanceTriangle> tri, out Vector3 normal,out MaterialColors matcol, out bool flg) {
 
             normal = Vector3.Zero;
             Vector3 temp = Pos;
@@ -585,17 +585,17 @@ namespace RalveRio{
 
             float ref1 = 500000F;
 
-            for (int i = 0; i < tmpVct.Count; i++) {
+            for (int i = 0; i < tri.Count; i++) {
 
-                if (IntersectTriangle(Pos, d, tmpVct[i].pointA, tmpVct[i].pointB, tmpVct[i].pointC, out t1, out u, out v)) {
-                    Vector3 land = tmpVct[i].pointA + (tmpVct[i].pointB - tmpVct[i].pointA) * u + (tmpVct[i].pointC - tmpVct[i].pointA) * v;
+                if (IntersectTriangle(Pos, d, tri[i].pointA, tri[i].pointB, tri[i].pointC, out t1, out u, out v)) {
+                    Vector3 land = tri[i].pointA + (tri[i].pointB - tri[i].pointA) * u + (tri[i].pointC - tri[i].pointA) * v;
           
                     if (t1 <= r) {
                         if (Vector3.Distance(land, Pos) <= ref1) {
                             temp = land;
-                            normal = Vector3.Cross(tmpVct[i].pointA - tmpVct[i].pointB, tmpVct[i].pointC - tmpVct[i].pointB);
+                            normal = Vector3.Cross(tri[i].pointA - tri[i].pointB, tri[i].pointC - tri[i].pointB);
                             normal.Normalize();
-                            matcol = tmpVct[i].matCol;
+                            matcol = tri[i].matCol;
                         }
                         flg = true;
                     }
