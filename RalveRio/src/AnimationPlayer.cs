@@ -207,8 +207,7 @@ namespace RalveRio
                             {
                                 Byte4 packedvalue = new Byte4();
                                 packedvalue.PackedValue = BitConverter.ToUInt32(bytes, vertexStart);
-                                Vector4 temp = packedvalue.ToVector4();
-                                boneIndices.Add(temp);
+                                boneIndices.Add(packedvalue.ToVector4());
 
                                 vertexStart += part.VertexStride;
                             }
