@@ -35,14 +35,13 @@ namespace RalveRio
         /// </summary>
         Vector3 calcNewDir(List<Vector3> B)
         {
-            Vector3 Pos = Vector3.Zero;
+            Vector3 dir = Vector3.Zero;
             for (int i = 0; i < B.Count; i++)
             {
-                Vector3 temp = B[i] - vEyePos;
-                Pos += temp;
+                dir += B[i] - vEyePos;
             }
-            Pos.Normalize();
-            return Pos;
+            dir.Normalize();
+            return dir;
         }
 
         /// <summary>
